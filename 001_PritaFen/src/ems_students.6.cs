@@ -205,6 +205,22 @@ namespace PritaFen
                 cmd.ExecuteNonQuery();
             }
         }
+        internal static void Ems_save_nominal_roll(int school_id, int grade_id, int school_year, int NominalRoll, int budget, string auth_cd)
+        {
+            using (SqlConnection cnn = new SqlConnection(GlobalConstants.DosDB1ConString))
+            {
+                SqlCommand cmd = new SqlCommand("exec ems_save_nominal_roll @school_id,@grade_id,@school_year,@NominalRoll,@budget,@auth_cd", cnn);
+                cmd.Parameters.Add("@school_id", SqlDbType.Int).Value = school_id;
+                cmd.Parameters.Add("@grade_id", SqlDbType.Int).Value = grade_id;
+                cmd.Parameters.Add("@school_year", SqlDbType.Int).Value = school_year;
+                cmd.Parameters.Add("@NominalRoll", SqlDbType.Int).Value = NominalRoll;
+                cmd.Parameters.Add("@budget", SqlDbType.Int).Value = budget;
+                cmd.Parameters.Add("@auth_cd", SqlDbType.VarChar, 10).Value = auth_cd;
+
+                cnn.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
         internal static void ems_save_nominalroll_to_enrolment_history(string auth_cd, string sch_cd, int school_year)
         {
             using (SqlConnection cnn = new SqlConnection(GlobalConstants.DosDB1ConString))

@@ -9,7 +9,7 @@ namespace PritaFen
     {
 
         //保存学生每天考勤
-        private static void ems_att_save_daily_info(SqlConnection tmpCon, string top_org_id, string STUDENTID,string SCHOOLID,DateTime CALENDARDATE,string STUDENTMEMBERSHIP,
+        internal static void ems_att_save_daily_info(SqlConnection tmpCon, string top_org_id, string STUDENTID,string SCHOOLID,DateTime CALENDARDATE,string STUDENTMEMBERSHIP,
                                                 string CALENDARMEMBERSHIP,string GRADE_LEVEL,string ATTENDANCEPERIODS,string ATT_MODE)
         {
             SqlCommand cmd = new SqlCommand("ems_att_save_daily_info", tmpCon);

@@ -317,7 +317,7 @@ namespace PritaFen
                         att_period = tempRow["ATTENDANCEPERIODS"].ToString();
                         dflt_att_code = tempRow["DFLT_ATT_MODE_CODE"].ToString();
 
-                        ems_att_save_daily_info(tmpCon, top_org_id, stuID, ksb_schoolid, ms_date, stu_membership, calc_memb, grade_level, att_period, dflt_att_code);
+                        ems_students.ems_att_save_daily_info(tmpCon, top_org_id, stuID, ksb_schoolid, ms_date, stu_membership, calc_memb, grade_level, att_period, dflt_att_code);
                     }
                     catch (Exception e)
                     {

@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Builds both parts and runs all the tests, with the stand-ins that the tests use started before and stopped after.
+set -u
+cd "$(dirname "$0")"
+source stubs/services.sh
+export MONO_IOMAP=all
+if [ -z "${DISPLAY:-}" ]; then
+    Xvfb :91 -screen 0 1280x1024x24 >/dev/null 2>&1 & xvfb=$!
+    export DISPLAY=:91
+fi
+trap 'services_stop; [ -n "${xvfb:-}" ] && kill $xvfb' EXIT
+dotnet build BackEnd.slnx -v q -nologo || exit 1
+pg_start && sqlserver_start && license_start || exit 1
+rc=0
+for t in tests/*.Tests; do
+    dotnet test "$t" --no-build -nologo || rc=1
+done
+exit $rc
