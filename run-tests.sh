@@ -10,9 +10,13 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 trap 'services_stop; [ -n "${xvfb:-}" ] && kill $xvfb' EXIT
 dotnet build BackEnd.slnx -v q -nologo || exit 1
+mkdir -p "$RUN_DIR" && rm -f "$RUN_DIR/tests.log"
 pg_start && sqlserver_start && license_start || exit 1
 rc=0
 for t in tests/*.Tests; do
-    dotnet test "$t" --no-build -nologo || rc=1
+    dotnet test "$t" --no-build -nologo 2>&1 | tee -a "$RUN_DIR/tests.log"
+    [ "${PIPESTATUS[0]}" = 0 ] || rc=1
 done
+grep -ho 'Failed: *[0-9]*, Passed: *[0-9]*' "$RUN_DIR/tests.log" |
+    awk -F'[:,] *' '{f+=$2; p+=$4} END {print p " passed, " f " failed"}'
 exit $rc

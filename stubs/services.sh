@@ -35,6 +35,31 @@ pg_start() {
     pg_load powerschool "$STUBS_DIR/PowerSchool"
 }
 
+license_start() {
+    mkdir -p "$RUN_DIR"
+    export LICENSE_TICKETS="$RUN_DIR/tickets.txt"
+    mono "$STUBS_DIR/LicenseService/bin/Debug/net48/LicenseService.exe" "$LICENSE_PORT" "$LICENSE_TICKETS" >"$RUN_DIR/license.log" 2>&1 &
+    echo $! >"$RUN_DIR/license.pid"
+    for i in $(seq 100); do
+        (echo >"/dev/tcp/127.0.0.1/$LICENSE_PORT") 2>/dev/null && return 0
+        sleep 0.2
+    done
+    return 1
+}
+
+sqlserver_start() {
+    mkdir -p "$RUN_DIR"
+    local dll="$STUBS_DIR/SqlServer/bin/Debug/net10.0/SqlServer.dll"
+    dotnet build "$STUBS_DIR/SqlServer/SqlServer.csproj" -v q -nologo >/dev/null || return 1
+    dotnet "$dll" "$TDS_PORT" "$PG_PORT" >"$RUN_DIR/tds.log" 2>&1 &
+    echo $! >"$RUN_DIR/tds.pid"
+    for _ in $(seq 100); do
+        (exec 3<>"/dev/tcp/127.0.0.1/$TDS_PORT") 2>/dev/null && return 0
+        sleep 0.1
+    done
+    return 1
+}
+
 services_stop() {
     [ -f "$RUN_DIR/tds.pid" ] && kill "$(cat "$RUN_DIR/tds.pid")" 2>/dev/null; rm -f "$RUN_DIR/tds.pid"
     [ -f "$RUN_DIR/license.pid" ] && kill "$(cat "$RUN_DIR/license.pid")" 2>/dev/null; rm -f "$RUN_DIR/license.pid"

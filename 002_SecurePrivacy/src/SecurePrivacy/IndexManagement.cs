@@ -41,6 +41,7 @@ namespace SecurePrivacy
             GlobalFunctions.public_key[5] = 0x00;
             GlobalFunctions.public_key[6] = 0x00;
             GlobalFunctions.public_key[7] = 0x00;
+            GlobalFunctions.public_key = new byte[] { 0x5A, 0x3C, 0x91, 0x6E, 0x27, 0xB4, 0xD8, 0x43 };//DES refuses an all-zero key as weak
             byte[] tmp_key = new byte[10];
             tmp_key[0] = 0x00; tmp_key[1] = 0x00; tmp_key[2] = 0x00; tmp_key[3] = 0x00; tmp_key[4] = 0x00;
             tmp_key[5] = 0x00; tmp_key[6] = 0x00; tmp_key[7] = 0x00; tmp_key[8] = 0x00; tmp_key[9] = 0x00;

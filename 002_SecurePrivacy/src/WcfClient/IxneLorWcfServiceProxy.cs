@@ -12,7 +12,7 @@ namespace WcfClient {
         string m_password;
         int m_port;
 
-        string web_service_uri = @"http://www.license-service.example/WcfWebService.svc";
+        string web_service_uri = System.Configuration.ConfigurationManager.AppSettings["LicenseServiceUrl"] ?? @"http://www.license-service.example/WcfWebService.svc";
 
         private class MyWcfServiceControlClient :
                                 ClientBase<IIxneLorWcfWebService>, IIxneLorWcfWebService {

@@ -1,0 +1,64 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using SecurePrivacy;
+using Xunit;
+
+namespace SecurePrivacy.Tests
+{
+    /// <summary>
+    /// Help menu jobs S20-S23, against the licence and support service stand-in
+    /// (started on LICENSE_PORT by run-tests.sh, which also sets LICENSE_TICKETS to its tickets file)
+    /// </summary>
+    public class HelpJobsTests
+    {
+        [Fact]
+        public void S20_ManualBesideProgram_AboutShowsVersion()
+        {
+            string manual = Path.Combine(Path.GetDirectoryName(typeof(About).Assembly.Location), "Secure Privacy User Manual.mht");
+            Assert.Contains("Secure Privacy User Manual", File.ReadAllText(manual));
+            using (About dlg = new About())
+                Assert.Contains("Secure Privacy\nVersion " + typeof(About).Assembly.GetName().Version, dlg.lblProduct.Text);
+        }
+
+        [Fact]
+        public void S21_SupportTicketReachesService()
+        {
+            string subject = "Cannot open a file " + Guid.NewGuid();
+            using (SupportFdbk dlg = new SupportFdbk())
+            {
+                dlg.txtSubject.Text = subject;
+                dlg.txtDescription.Text = "The password is refused.";
+                dlg.txtEmail.Text = "user@example.com";
+                dlg.SendTicket();
+                Assert.StartsWith("Suc:Ticket ", dlg.lblAnswer.Text);
+            }
+            string ticket = File.ReadAllLines(Environment.GetEnvironmentVariable("LICENSE_TICKETS")).Single(l => l.Contains(subject));
+            Assert.Contains("user@example.com", ticket);
+        }
+
+        [Fact]
+        public void S22_CheckUpdateShowsNewerVersions()
+        {
+            using (CheckUpdate dlg = new CheckUpdate())
+            {
+                dlg.CheckNewerVersions();
+                DataTable dt = (DataTable)dlg.gridVersions.DataSource;
+                Assert.Equal(new[] { "1.1.0.0", "1.2.0.0" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["version"]));
+                Assert.StartsWith("2 newer version(s) than 1.0.0.0", dlg.lblAnswer.Text);
+            }
+        }
+
+        [Fact]
+        public void S23_RegisterActivateIsRefused()
+        {
+            using (RegisterActivate dlg = new RegisterActivate())
+            {
+                dlg.txtLicenseKey.Text = "ABCD-EFGH-1234";
+                dlg.ActivateLicense();
+                Assert.StartsWith("Activation refused: Fail", dlg.lblAnswer.Text);
+            }
+        }
+    }
+}
