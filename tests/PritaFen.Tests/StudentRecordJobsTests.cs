@@ -232,6 +232,27 @@ namespace PritaFen.Tests
         }
 
         [Fact]
+        public void TeacherClassLists()
+        {
+            var a = Enrol("Sam", 8651, 4);
+            var b = Enrol("Tia", 8651, 4);
+            var c = Enrol("Uma", 8651, 5);
+            string y = Year.ToString();
+            ems_controller.ExecNonQuery("insert into tbl_ps_teachers values (86, 8661, 'Vance', 'Val', ''), (86, 8662, 'Wong', 'Wes', '');"
+                + " insert into tbl_crs_enrollments (top_org_id, school_year, ps_student_id, ps_course_number, sectionid, ps_teacherid, course_type)"
+                + " values (86, " + y + ", " + a.ps + ", 'MA4', 1, 8661, 'M'), (86, " + y + ", " + b.ps + ", 'MA4', 1, 8661, 'M'),"
+                + " (86, " + y + ", " + b.ps + ", 'LA4', 2, 8662, 'L'), (86, " + y + ", " + c.ps + ", 'MA5', 3, 8662, 'M')");
+            Assert.Equal(new object[] { 8661, 8662 }, Col(ems_controller.ems_get_ps_tch_by_sch_gr(Org, y, "8651", "4"), "ps_teacherid"));
+            Assert.Equal(new object[] { "R4" }, Col(ems_controller.ems_get_home_room_by_sch_gr_tch(Org, y, "8651", "4", "8661"), "home_room"));
+            Assert.Equal(new object[] { "Sam", "Tia" }, Col(ems_controller.ems_get_students_for_teacher(Org, y, "8651", "4", "8661", "R4"), "f_name"));
+            ems_controller.ems_assign_student_to_teacher(Org, b.ps.ToString(), "MA4", "8661", y, "8662");
+            ems_controller.ems_remove_student_from_teacher(Org, a.ps.ToString(), "MA4", "8661", y);
+            Assert.Empty(ems_controller.ems_get_students_for_teacher(Org, y, "8651", "4", "8661", "R4").Rows);
+            Assert.Equal(new object[] { "LA4", "MA4" }, Col(ems_controller.ems_get_students_for_teacher(Org, y, "8651", "4", "8662", "R4"), "ps_course_number"));
+            Assert.Empty(ems_controller.ems_get_home_room_by_sch_gr_tch(Org, y, "8651", "5", "8661").Rows);
+        }
+
+        [Fact]
         public void AttendanceFigures()
         {
             var a = Enrol("Ned");

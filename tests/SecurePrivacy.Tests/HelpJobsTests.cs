@@ -16,7 +16,7 @@ namespace SecurePrivacy.Tests
         [Fact]
         public void S20_ManualBesideProgram_AboutShowsVersion()
         {
-            string manual = Path.Combine(Path.GetDirectoryName(typeof(About).Assembly.Location), "Secure Privacy User Manual.mht");
+            string manual = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Secure Privacy User Manual.mht");
             Assert.Contains("Secure Privacy User Manual", File.ReadAllText(manual));
             using (About dlg = new About())
                 Assert.Contains("Secure Privacy\nVersion " + typeof(About).Assembly.GetName().Version, dlg.lblProduct.Text);
@@ -57,7 +57,7 @@ namespace SecurePrivacy.Tests
             {
                 dlg.txtLicenseKey.Text = "ABCD-EFGH-1234";
                 dlg.ActivateLicense();
-                Assert.StartsWith("Activation refused: Fail", dlg.lblAnswer.Text);
+                Assert.StartsWith("Activation refused: Fail:1:", dlg.lblAnswer.Text);
             }
         }
     }

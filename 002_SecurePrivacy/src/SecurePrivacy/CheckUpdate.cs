@@ -21,6 +21,7 @@ namespace SecurePrivacy
             lblAnswer.Text = "Your version: " + typeof(CheckUpdate).Assembly.GetName().Version;
             gridVersions.Dock = DockStyle.Fill;
             gridVersions.ReadOnly = true;
+            gridVersions.AllowUserToAddRows = false;
             btnCheck.Dock = DockStyle.Bottom;
             btnCheck.Text = "Check for updates";
             btnCheck.Click += btnCheck_Click;

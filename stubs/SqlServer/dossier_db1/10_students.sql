@@ -1,7 +1,11 @@
 -- Stand-in for the Dossier SQL Server database DB1 (PostgreSQL, reached through the SQL Server stand-in):
 -- student records: registrations, profiles, yearly comments, interventions, current levels, kindergarten benchmarks,
 -- marks (high school CTS, LA writing, math, LA reading), teacher class lists, attendance figures,
--- report schedules and the report conversion queue, registration edits.
+-- report schedules and the report conversion queue, registration edits. Notes: tbl_ps_interventions is the PowerSchool
+-- intervention log that the intervention sync copies in; ps_rpt_interventions: ps_id is a PowerSchool school number (0: all),
+-- type 0: all, incom/incoma include completed/active interventions, inactive includes students no longer enrolled;
+-- report schedules: sched_type D on sched_date, W weekly on weekday, B month begin, E month end; report screen grade 0: all.
+-- Class lists read the course enrolments and teachers of the PowerSchool sync (30_sync.sql, loaded later).
 
 ALTER TABLE ems_students ADD COLUMN IF NOT EXISTS band_num1 varchar(3), ADD COLUMN IF NOT EXISTS band_num2 varchar(10),
     ADD COLUMN IF NOT EXISTS band_num3 varchar(5), ADD COLUMN IF NOT EXISTS student_number varchar(20),
@@ -63,7 +67,6 @@ CREATE VIEW v_student_profiles AS SELECT * FROM ems_student_registration r
     JOIN (SELECT student_id, ps_student_id, f_name, l_name, m_initial, dob, gender, prov_id FROM ems_students) s USING (student_id)
     LEFT JOIN ems_student_oneyear_profile y USING (student_reg_id) LEFT JOIN tbl_student_profile p USING (student_id);
 
--- registrations
 CREATE FUNCTION ems_get_student_reg_id_by_schoolyear(student_id int, school_year int) RETURNS SETOF ems_student_registration
 LANGUAGE sql AS $$ SELECT * FROM ems_student_registration WHERE student_id = $1 AND school_year = $2 $$;
 CREATE FUNCTION ems_get_latest_student_reg_id(student_id int) RETURNS SETOF ems_student_registration LANGUAGE sql AS
@@ -77,7 +80,6 @@ CREATE FUNCTION proc_get_dossier_powerschool(top_org_id int, powerschool_id int)
 $$ SELECT * FROM v_student_profiles WHERE ps_student_id = $2 AND student_id IN (SELECT student_id FROM ems_students WHERE top_org_id = $1)
    ORDER BY school_year DESC $$;
 
--- profile lists (NULL: any)
 CREATE FUNCTION ems_profiles(sy int, sch int, gr int, org int DEFAULT NULL, ids varchar DEFAULT NULL) RETURNS SETOF v_student_profiles
 LANGUAGE sql AS $$ SELECT * FROM v_student_profiles WHERE school_year = $1 AND school_id = coalesce($2, school_id)
    AND grade_id = coalesce($3, grade_id) AND top_org_id = coalesce($4, top_org_id)
@@ -99,7 +101,6 @@ RETURNS SETOF v_student_profiles LANGUAGE sql AS $$ SELECT * FROM ems_profiles($
 CREATE FUNCTION ems_collect_students_profiles_all_in_one(top_org_id int, school_year int, school_ids varchar, grade_id int)
 RETURNS SETOF v_student_profiles LANGUAGE sql AS $$ SELECT * FROM ems_profiles($2, NULL, $4, $1, $3) $$;
 
--- one student's profile
 CREATE FUNCTION ems_get_student_profile1(student_reg_id int) RETURNS SETOF v_student_profiles LANGUAGE sql AS
 $$ SELECT * FROM v_student_profiles WHERE student_reg_id = $1 $$;
 CREATE FUNCTION ems_get_student_profile1_new(student_reg_id int) RETURNS SETOF v_student_profiles LANGUAGE sql AS
@@ -149,7 +150,6 @@ LANGUAGE sql AS $$
     UNION ALL SELECT 'LA reading', count(*), (array_agg(rfa_eq_gr::varchar ORDER BY test_date DESC))[1]
         FROM tbl_la_reading_marks WHERE student_reg_id = $1 $$;
 
--- yearly comments
 CREATE FUNCTION ems_add_new_student_oneyear_comments(student_reg_id int, comment text, comment_by_user_id int) RETURNS int
 LANGUAGE sql AS $$ INSERT INTO tbl_student_comments (student_reg_id, comment, comment_by_user_id) VALUES ($1, $2, $3) RETURNING comment_id $$;
 CREATE FUNCTION ems_save_student_oneyear_comments(comment_id int, comment text, comment_by_user_id int) RETURNS void LANGUAGE sql AS
@@ -161,7 +161,6 @@ $$ SELECT * FROM tbl_student_comments WHERE comment_id = $1 $$;
 CREATE FUNCTION ems_get_oneyear_comments_by_reg_id(student_reg_id int, staff_id int) RETURNS SETOF tbl_student_comments LANGUAGE sql AS
 $$ SELECT * FROM tbl_student_comments WHERE student_reg_id = $1 ORDER BY comment_date, comment_id $$;
 
--- interventions (tbl_ps_interventions: the PowerSchool intervention log that the sync copies in)
 CREATE FUNCTION ems_add_new_intervention(student_reg_id int, comments varchar, comment_by_user_id int) RETURNS void LANGUAGE sql AS
 $$ INSERT INTO tbl_student_interventions (student_reg_id, comments, comment_by_user_id) VALUES ($1, $2, $3) $$;
 CREATE FUNCTION ems_update_intervention(intervention_id int, comments varchar, comment_by_user_id int) RETURNS void LANGUAGE sql AS
@@ -184,14 +183,12 @@ CREATE FUNCTION ps_rpt_intervention_summary("from" timestamp, "to" timestamp, au
 RETURNS TABLE (school_id int, type int, interventions bigint, completed bigint, students bigint) LANGUAGE sql AS
 $$ SELECT v.school_id, v.type, count(*), count(*) FILTER (WHERE v.status = 'C'), count(DISTINCT v.student_reg_id) FROM v_interventions v
    WHERE v.intervention_date BETWEEN $1 AND $2 AND v.auth_cd = $3 GROUP BY 1, 2 ORDER BY 1, 2 $$;
--- ps_id: PowerSchool school number (0: all), type 0: all; incom/incoma: include completed/active ones; inactive: include students left
 CREATE FUNCTION ps_rpt_interventions(ps_id int, "from" timestamp, "to" timestamp, type int, incom int, incoma int, inactive int,
     auth_cd varchar) RETURNS SETOF v_interventions LANGUAGE sql AS
 $$ SELECT * FROM v_interventions v WHERE $1 IN (0, v.school_id) AND v.intervention_date BETWEEN $2 AND $3 AND $4 IN (0, v.type)
    AND CASE WHEN v.status = 'C' THEN $5 = 1 ELSE $6 = 1 END AND ($7 = 1 OR v.enroll_status = 'A') AND v.auth_cd = $8
    ORDER BY v.school_id, v.l_name, v.intervention_date $$;
 
--- current levels
 CREATE FUNCTION ems_add_student_cur_level(student_reg_id int, cur_writing_level varchar, cur_math_level varchar,
     cur_reading_level varchar, updateddate timestamp) RETURNS int LANGUAGE sql AS
 $$ INSERT INTO tbl_student_cur_level (student_reg_id, cur_writing_level, cur_math_level, cur_reading_level, updated_date)
@@ -205,7 +202,6 @@ $$ SELECT * FROM tbl_student_cur_level WHERE student_reg_id = $1 ORDER BY update
 CREATE FUNCTION ems_del_student_cur_level(cur_level_id int) RETURNS void LANGUAGE sql AS
 $$ DELETE FROM tbl_student_cur_level WHERE cur_level_id = $1 $$;
 
--- kindergarten benchmarks
 CREATE FUNCTION ems_add_student_benchmark(student_id int, b_date timestamp, kg_la_benchmark varchar, kg_math_benchmark varchar)
 RETURNS int LANGUAGE sql AS $$ INSERT INTO tbl_student_benchmarks (student_id, b_date, kg_la_benchmark, kg_math_benchmark)
    VALUES ($1, $2, $3, $4) RETURNING bmark_id $$;
@@ -217,7 +213,6 @@ $$ SELECT * FROM tbl_student_benchmarks WHERE student_id = $1 ORDER BY b_date, b
 CREATE FUNCTION ems_del_one_student_benchmark(bmark_id int) RETURNS void LANGUAGE sql AS
 $$ DELETE FROM tbl_student_benchmarks WHERE bmark_id = $1 $$;
 
--- high school CTS credits
 CREATE FUNCTION ems_save_cts_entry(ems_student_id int, cts_name varchar, cts_credits int, cts_grade_level int, user_id bigint)
 RETURNS void LANGUAGE sql AS $$ INSERT INTO tbl_student_cts (ems_student_id, cts_name, cts_credits, cts_grade_level, user_id)
    VALUES ($1, $2, $3, $4, $5) $$;
@@ -227,7 +222,6 @@ RETURNS TABLE (id int, cts_name varchar, cts_credits int, cts_grade_level int, t
 $$ SELECT c.id, c.cts_name, c.cts_credits, c.cts_grade_level, sum(c.cts_credits) OVER () FROM tbl_student_cts c
    JOIN ems_students s ON s.student_id = c.ems_student_id WHERE s.student_id = $1 AND s.top_org_id = $2 ORDER BY c.cts_grade_level, c.id $$;
 
--- LA writing marks (fall and spring)
 CREATE FUNCTION ems_save_LA_writing_mark_fa(student_reg_id int, fa_ideas_m int, fa_org_m int, fa_voc_m int, fa_sf_m int, fa_voice_m int,
     fa_conv_m int, fa_num int, fa_ave_m float8, grade_ave_m float8, fa_ideas varchar, fa_org varchar, fa_voc varchar, fa_sf varchar,
     fa_voice varchar, fa_conv varchar, fa_ave varchar, grade_ave varchar, rubric varchar) RETURNS void LANGUAGE sql AS
@@ -241,7 +235,6 @@ $$ DELETE FROM tbl_la_writing_marks WHERE student_reg_id = $1 AND kind = 'sp';
 CREATE FUNCTION ems_get_LA_writing_marks_reg_id(student_reg_id int) RETURNS SETOF tbl_la_writing_marks LANGUAGE sql AS
 $$ SELECT * FROM tbl_la_writing_marks WHERE student_reg_id = $1 ORDER BY kind $$;
 
--- math marks
 CREATE FUNCTION ems_save_Math_marks(student_reg_id int, term_no int, kn_gr_level_used smallint, kn_below_num smallint,
     kn_approaching_num smallint, kn_at smallint, kn_total_qstn smallint, kn_total_points numeric, kn_gr_level_achieved smallint,
     sk_gr_level_used smallint, sk_total_qstn numeric, sk_total_points numeric, sk_gr_level_achieved smallint, comments varchar,
@@ -261,7 +254,6 @@ $$ SELECT * FROM tbl_math_marks WHERE student_reg_id = $1 AND term_no = $2 $$;
 CREATE FUNCTION ems_del_Math_marks_by_reg_id_term_no(student_reg_id int, term_no int) RETURNS void LANGUAGE sql AS
 $$ DELETE FROM tbl_math_marks WHERE student_reg_id = $1 AND term_no = $2 $$;
 
--- LA reading marks: by test date, '16' terms with comments, junior high terms
 CREATE FUNCTION ems_save_LA_reading_marks(student_reg_id int, test_date timestamp, term_no int, fill_form varchar, wra float8,
     rfa float8, rfa_eq_gr numeric, rfe float8, rfe_desc varchar, rc float8) RETURNS void LANGUAGE sql AS
 $$ DELETE FROM tbl_la_reading_marks WHERE student_reg_id = $1 AND test_date = $2;
@@ -319,7 +311,7 @@ RETURNS TABLE (home_room varchar) LANGUAGE sql AS
 $$ SELECT DISTINCT c.home_room FROM ems_class_rows($1, $2, $3, $4) c WHERE c.ps_teacherid = $5 ORDER BY 1 $$;
 CREATE FUNCTION ems_get_students_for_teacher(top_org_id int, school_year int, ps_school_id int, grade_id int, ps_teacher_id int,
     home_room varchar) RETURNS TABLE (student_reg_id int, ps_student_id int, f_name varchar, l_name varchar, ps_course_number varchar)
-LANGUAGE sql AS $$ SELECT c.student_reg_id, c.ps_student_id, c.f_name, c.l_name, c.ps_course_number FROM ems_class_rows($1, $2, $3, $4) c WHERE c.ps_teacherid = $5 AND c.home_room = $6 ORDER BY c.l_name, c.f_name $$;
+LANGUAGE sql AS $$ SELECT c.student_reg_id, c.ps_student_id, c.f_name, c.l_name, c.ps_course_number FROM ems_class_rows($1, $2, $3, $4) c WHERE c.ps_teacherid = $5 AND c.home_room = $6 ORDER BY c.l_name, c.f_name, 5 $$;
 CREATE FUNCTION ems_assign_student_to_teacher(top_org_id int, ps_student_id int, ps_course_number varchar, ps_teacherid int,
     school_year int, des_ps_teacher_id int) RETURNS void LANGUAGE sql AS
 $$ UPDATE tbl_crs_enrollments SET ps_teacherid = $6 WHERE top_org_id = $1 AND ps_student_id = $2 AND ps_course_number = $3
@@ -329,7 +321,6 @@ CREATE FUNCTION ems_remove_student_from_teacher(top_org_id int, ps_student_id in
 $$ DELETE FROM tbl_crs_enrollments WHERE top_org_id = $1 AND ps_student_id = $2 AND ps_course_number = $3 AND ps_teacherid = $4
    AND school_year = $5 $$;
 
--- attendance figures and history
 CREATE FUNCTION ems_save_attendance_to_dossier(student_reg_id int, attendance varchar) RETURNS void LANGUAGE sql AS
 $$ INSERT INTO ems_student_oneyear_profile (student_reg_id, attendance) VALUES ($1, $2)
    ON CONFLICT (student_reg_id) DO UPDATE SET attendance = $2 $$;
@@ -340,7 +331,6 @@ $$ SELECT ems_save_attendance_to_dossier_stu_id_new($1, $2) $$;
 CREATE FUNCTION ems_save_att_history_sum(org_name varchar, school_year int, mon_no int, att_avg numeric) RETURNS void LANGUAGE sql AS
 $$ INSERT INTO tbl_att_history_sum VALUES ($1, $2, $3, $4) ON CONFLICT (org_name, school_year, mon_no) DO UPDATE SET att_avg = $4 $$;
 
--- report schedules (sched_type D: on sched_date, W: weekly on weekday, B: month begin, E: month end) and conversion queue
 CREATE FUNCTION ems_rpt_due(t char, d char, w char DEFAULT NULL) RETURNS SETOF tbl_report_schedules LANGUAGE sql AS
 $$ SELECT * FROM tbl_report_schedules s WHERE s.sched_type = $1 AND ($1 <> 'D' OR s.sched_date = $2::date)
    AND ($3 IS NULL OR s.weekday = $3) AND NOT EXISTS (SELECT 1 FROM tbl_report_deliveries x WHERE x.user_id = s.user_id
@@ -368,14 +358,12 @@ CREATE FUNCTION dossier_get_rpt_conv_req() RETURNS SETOF tbl_rpt_conv_req LANGUA
 $$ SELECT * FROM tbl_rpt_conv_req WHERE suc IS NULL ORDER BY doc_id $$;
 CREATE FUNCTION ems_save_rpt_conv_req_result(doc_id int, rpt_file_name varchar, suc boolean) RETURNS void LANGUAGE sql AS
 $$ UPDATE tbl_rpt_conv_req SET rpt_file_name = $2, suc = $3 WHERE doc_id = $1 $$;
--- report screen numbers per school and grade (grade 0: all grades of the school)
 CREATE FUNCTION ems_get_rpt_scr_no_for_sch_grade(top_org_id int, ps_school_id int, grade_id int) RETURNS SETOF tbl_rpt_screens
 LANGUAGE sql AS $$ SELECT * FROM tbl_rpt_screens WHERE top_org_id = $1 AND ps_school_id = $2 AND $3 IN (0, grade_id) ORDER BY grade_id $$;
 CREATE FUNCTION ems_get_rpt_scr_no_by_reg_id(stu_reg_id int) RETURNS SETOF tbl_rpt_screens LANGUAGE sql AS
 $$ SELECT c.* FROM tbl_rpt_screens c JOIN ems_student_registration r ON r.top_org_id = c.top_org_id AND r.school_id = c.ps_school_id
    AND r.grade_id = c.grade_id WHERE r.student_reg_id = $1 $$;
 
--- registration edits
 CREATE FUNCTION proc_approve_transfer(student_id int, school_request_id int, request_by_id bigint, current_school_id int, login_id bigint)
 RETURNS void LANGUAGE sql AS $$
     UPDATE ems_student_registration SET school_id = $2 WHERE student_id = $1 AND school_id = $4

@@ -2,32 +2,23 @@
 -- what the PowerSchool syncs store (special-education programme types, each student's yearly programme and
 -- STAR levels, special-education counts per school and grade, home-room counts, school brief info),
 -- the procedures that store it and the reports computed from it.
+-- Programme and STAR levels go into ems_student_oneyear_profile (10_students.sql).
 -- school_id is the PowerSchool school number; a report's school list holds Dossier school ids (tbl_schools.school_id).
 
 CREATE TABLE tbl_student_edu_prgs_types (top_org_id int, school_year int, prg_id int, prg_name varchar(30), prg_order serial,
     PRIMARY KEY (top_org_id, school_year, prg_id));
--- one row per registration (student and school year)
-CREATE TABLE IF NOT EXISTS ems_student_oneyear_profile (student_reg_id int PRIMARY KEY);
-ALTER TABLE ems_student_oneyear_profile ADD COLUMN IF NOT EXISTS program varchar(50), ADD COLUMN IF NOT EXISTS program_comment varchar(100),
-    ADD COLUMN IF NOT EXISTS starlevel_sep varchar(20), ADD COLUMN IF NOT EXISTS starlevel_nov varchar(20),
-    ADD COLUMN IF NOT EXISTS starlevel_march varchar(20), ADD COLUMN IF NOT EXISTS starlevel_june varchar(20);
 -- special-education counts per school and grade, kept per month of the sync
 CREATE TABLE tbl_student_edu_prgs (top_org_id int, school_year int, sum_month int, school_id int, grade_id int, flag smallint,
     grade_name varchar(20), regular int, prg1 int, prg2 int, prg3 int, prg4 int, prg5 int, prg6 int, prg7 int, prg8 int, prg9 int,
     prg10 int, prg11 int, prg12 int, total int, kg smallint, PRIMARY KEY (top_org_id, school_year, sum_month, school_id, grade_id, flag));
 CREATE TABLE tbl_student_reg_home_room_sum (top_org_id int, school_year int, school_id int, grade_id int, home_room varchar(20),
     total int DEFAULT 0, sec_total int DEFAULT 0, kg smallint, PRIMARY KEY (top_org_id, school_year, school_id, grade_id, home_room));
-CREATE TABLE IF NOT EXISTS tbl_ps_schoolbrief (top_org_id int, school_year int, school_number int, name varchar(80), address varchar(80),
+CREATE TABLE tbl_ps_schoolbrief (top_org_id int, school_year int, school_number int, name varchar(80), address varchar(80),
     low_grade varchar(6), high_grade varchar(6), sortorder smallint, schoolphone varchar(20), schoolfax varchar(20), principal varchar(40),
     numberofstudents int, male_numberofstudents int, female_numberofstudents int, samson_number int, erminskin_number int,
     louisbull_number int, montana_number int, other_numberofstudents int, totalstaff int, teachernumber int, re_montana int,
     re_louisbull int, re_erminskin int, re_samson int, re_other int, begin_date timestamp, end_date timestamp,
     PRIMARY KEY (top_org_id, school_year, school_number));
-
--- the registration of a PowerSchool student in an organisation's school year
-CREATE FUNCTION ems_reg_of_ps_student(top_org_id int, school_year int, ps_student_id int) RETURNS SETOF int LANGUAGE sql AS
-$$ SELECT r.student_reg_id FROM ems_student_registration r JOIN ems_students s ON s.student_id = r.student_id
-   WHERE r.top_org_id = $1 AND r.school_year = $2 AND s.ps_student_id = $3 $$;
 
 -- special-education programme types (PowerSchool gen 'specprog') and the code list made from them
 CREATE FUNCTION ems_synchronize_spec_prog_types(top_org_id int, school_year int, prg_id int, prg_name varchar) RETURNS void LANGUAGE sql AS
@@ -48,11 +39,13 @@ $$ INSERT INTO ems_student_oneyear_profile (student_reg_id) SELECT student_reg_i
    WHERE r.school_year = $1 ON CONFLICT DO NOTHING $$;
 
 CREATE FUNCTION ems_synchronize_program_new(top_org_id int, school_year int, powerschool_stu_id int, program varchar) RETURNS void LANGUAGE sql AS
-$$ INSERT INTO ems_student_oneyear_profile (student_reg_id, program) SELECT ems_reg_of_ps_student($1, $2, $3), $4
+$$ INSERT INTO ems_student_oneyear_profile (student_reg_id, program) SELECT r.student_reg_id, $4 FROM ems_student_registration r JOIN ems_students s ON s.student_id = r.student_id
+   WHERE r.top_org_id = $1 AND r.school_year = $2 AND s.ps_student_id = $3
    ON CONFLICT (student_reg_id) DO UPDATE SET program = EXCLUDED.program $$;
 
 CREATE FUNCTION ems_update_program_comment_new(top_org_id int, school_year int, powerschool_stu_id int, program_comment varchar) RETURNS void LANGUAGE sql AS
-$$ INSERT INTO ems_student_oneyear_profile (student_reg_id, program_comment) SELECT ems_reg_of_ps_student($1, $2, $3), $4
+$$ INSERT INTO ems_student_oneyear_profile (student_reg_id, program_comment) SELECT r.student_reg_id, $4 FROM ems_student_registration r JOIN ems_students s ON s.student_id = r.student_id
+   WHERE r.top_org_id = $1 AND r.school_year = $2 AND s.ps_student_id = $3
    ON CONFLICT (student_reg_id) DO UPDATE SET program_comment = EXCLUDED.program_comment $$;
 
 -- next year's registrations take this year's programme where they have none
@@ -66,11 +59,13 @@ $$ INSERT INTO ems_student_oneyear_profile (student_reg_id, program)
 
 -- STAR levels: test score 51 September, 52 November, 53 March, 54 June
 CREATE FUNCTION ems_save_STAR_Level_from_ps_new(top_org_id int, school_year int, ps_student_id int, testscoreid int, starlevel varchar) RETURNS void LANGUAGE sql AS
-$$ INSERT INTO ems_student_oneyear_profile (student_reg_id) SELECT ems_reg_of_ps_student($1, $2, $3) ON CONFLICT DO NOTHING;
-   UPDATE ems_student_oneyear_profile SET starlevel_sep = CASE WHEN $4 = 51 THEN $5 ELSE starlevel_sep END,
-       starlevel_nov = CASE WHEN $4 = 52 THEN $5 ELSE starlevel_nov END, starlevel_march = CASE WHEN $4 = 53 THEN $5 ELSE starlevel_march END,
-       starlevel_june = CASE WHEN $4 = 54 THEN $5 ELSE starlevel_june END
-   WHERE student_reg_id IN (SELECT ems_reg_of_ps_student($1, $2, $3)) $$;
+$$ INSERT INTO ems_student_oneyear_profile AS p (student_reg_id, starlevel_sep, starlevel_nov, starlevel_march, starlevel_june)
+   SELECT r.student_reg_id, CASE WHEN $4 = 51 THEN $5 END, CASE WHEN $4 = 52 THEN $5 END, CASE WHEN $4 = 53 THEN $5 END, CASE WHEN $4 = 54 THEN $5 END
+   FROM ems_student_registration r JOIN ems_students s ON s.student_id = r.student_id
+   WHERE r.top_org_id = $1 AND r.school_year = $2 AND s.ps_student_id = $3
+   ON CONFLICT (student_reg_id) DO UPDATE SET starlevel_sep = coalesce(EXCLUDED.starlevel_sep, p.starlevel_sep),
+       starlevel_nov = coalesce(EXCLUDED.starlevel_nov, p.starlevel_nov), starlevel_march = coalesce(EXCLUDED.starlevel_march, p.starlevel_march),
+       starlevel_june = coalesce(EXCLUDED.starlevel_june, p.starlevel_june) $$;
 
 -- special-education counts of the current month
 CREATE FUNCTION ems_save_spe_edu_prgs_sum_new(top_org_id int, school_id int, grade_id int, flag smallint, grade_name varchar, regular int,
