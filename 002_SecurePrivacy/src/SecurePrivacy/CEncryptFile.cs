@@ -465,7 +465,7 @@ namespace SecurePrivacy
                         BinaryReader br = new BinaryReader(decStream);
                         orginalSize = br.ReadInt64();
                         br.ReadInt32();
-                        int pos = inFile.LastIndexOf('\\');
+                        int pos = inFile.LastIndexOfAny(new char[] { '\\', '/' });
                         string filepath = "";
                         if (pos >= 0)
                         {

@@ -261,10 +261,31 @@ namespace SecurePrivacy
 
         private void encryptSingleFileToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (txtPassword.Text == "")
+            {
+                MessageBox.Show("Please enter the password for the .gsp file.");
+                return;
+            }
+            openFileDialog1.FileName = "";
+            if (openFileDialog1.ShowDialog() == DialogResult.OK)
+            {
+                CEncryptFile.EncryptFile_includeoriginalfilename(getFileNameFromPathFileName(openFileDialog1.FileName), openFileDialog1.FileName, openFileDialog1.FileName + ".gsp", txtPassword.Text, delegate (int min, int max, int value) { });
+                MessageBox.Show("File encrypted to " + openFileDialog1.FileName + ".gsp");
+            }
         }
 
         private void encryptFolderToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            string ps = GlobalFunctions.CurrentPassword;
+            ChooseFolderforEncryption dlg = new ChooseFolderforEncryption(txtPassword.Text);
+            if (DialogResult.OK == dlg.ShowDialog())
+            {
+                foreach (FileInfo fi in new DirectoryInfo(GlobalFunctions.latestFolder).GetFiles())
+                    if (fi.Extension.ToLower() != ".gsp")
+                        CEncryptFile.EncryptFile_includeoriginalfilename(fi.Name, fi.FullName, fi.FullName + ".gsp", GlobalFunctions.CurrentPassword, delegate (int min, int max, int value) { });
+            }
+            GlobalFunctions.CurrentPassword = ps;
+            dlg.Dispose();
         }
 
         private void toolStripBtnDecryptSingle_Click(object sender, EventArgs e)

@@ -540,7 +540,7 @@ namespace SecurePrivacy
         {
             if (open_image_file_name != "")
             {
-                string tmp_file = Application.StartupPath + "\\temp\\" + open_image_file_name;
+                string tmp_file = Path.Combine(GlobalFunctions.temp_folder, open_image_file_name);//GDI+ saves outside MONO_IOMAP
 
                 FullImg.Save(tmp_file);
 
@@ -737,7 +737,8 @@ namespace SecurePrivacy
             int fileIndex = int.Parse(dataGridViewFiles.CurrentRow.Cells[0].Value.ToString());
             byte[] tmp_hashed_ps = readHashedPwdFromDB(fileIndex);
             dlg.InitialOrg_Pwd(tmp_hashed_ps, GlobalFunctions.m_StructSecureFiles[fileIndex].ps_hash_type, 0, fileIndex);
-            dlg.ShowDialog();
+            if (dlg.ShowDialog() == DialogResult.OK)
+                ChangeFilePwdInDB(fileIndex, dlg.NewPassword);
             dlg.Dispose();
         }
 

@@ -87,7 +87,7 @@ namespace SecurePrivacy
         private string DecryptSingleFile(string gspPath, bool showResult)
         {
             string outFile = gspPath.EndsWith(".gsp", StringComparison.OrdinalIgnoreCase) ? gspPath.Substring(0, gspPath.Length - 4) : gspPath;
-            string res = CEncryptFile.DecryptFile(gspPath, outFile, txtPassword.Text, delegate (int min, int max, int value) { });
+            string res = CEncryptFile.DecryptFile_includeoriginalfilename(gspPath, outFile, txtPassword.Text, delegate (int min, int max, int value) { });
             if (showResult)
             {
                 MessageBox.Show("File decrypted to " + res);

@@ -196,11 +196,17 @@ namespace SecurePrivacy
             saveAsToolStripMenuItem.Click += saveAsToolStripMenuItem_Click;
             toolStripButtonSaveText.Click += toolStripButton1_Click_1;
             toolStripButtonCancel.Click += toolStripButtonCancel_Click;
+            toolStripMenuItemNewFolder.Click += toolStripMenuItemNewFolder_Click;
+            toolStripMenuItemDelFolder.Click += toolStripMenuItemDelFolder_Click;
+            addNewFileToolStripMenuItem.Click += addNewFileToolStripMenuItem_Click;
+            toolStripBtnAddFileToDB.Click += addNewFileToolStripMenuItem_Click;
+            toolStripBrnCloseDoc.Click += toolStripBrnCloseDoc_Click;
 
             //folder tree | file list over editor/viewer
             treeViewFolders.Dock = DockStyle.Fill;
             treeViewFolders.HideSelection = false;
             treeViewFolders.AfterSelect += treeViewFolders_AfterSelect;
+            treeViewFolders.AfterLabelEdit += treeViewFolders_AfterLabelEdit;
             txtPassword.Dock = DockStyle.Fill;
             txtPassword.UseSystemPasswordChar = true;
             panelPassword.Dock = DockStyle.Top;

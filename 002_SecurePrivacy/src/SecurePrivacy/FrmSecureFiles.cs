@@ -47,7 +47,7 @@ namespace SecurePrivacy
             if (filelen >= 1024 * 3000)//use attachment
             {
                 byte[] src_bytes = new byte[1024];
-                attachment = string.Format("{0:yyyyMMddHHmmss}.gsa", DateTime.Now);
+                attachment = string.Format("{0:yyyyMMddHHmmssfff}.gsa", DateTime.Now);
                 desFS = File.Open(GlobalFunctions.db_attachment_folder + "\\" + attachment, FileMode.Create, FileAccess.Write, FileShare.Read);
                 desBW = new BinaryWriter(desFS);//new a attachment file and copy orign file to it
                 desBW.Seek(0, SeekOrigin.Begin);
@@ -475,6 +475,16 @@ namespace SecurePrivacy
         }
         private void exportFilesFromSelectedFolderToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            string ps = GlobalFunctions.CurrentPassword;
+            ChooseFolderforEncryption dlg = new ChooseFolderforEncryption(txtPassword.Text);
+            if (DialogResult.OK == dlg.ShowDialog())
+            {
+                txtPassword.Text = GlobalFunctions.CurrentPassword;//the files' password
+                for (int i = GlobalFunctions.m_StructSecureFiles[Int32.Parse(treeViewFolders.SelectedNode.Name)].first_file; i != -1; i = GlobalFunctions.m_StructSecureFiles[i].same_level_next)
+                    SaveDecryptedToSelectedFileName(i, GlobalFunctions.latestFolder + "\\" + GlobalFunctions.m_StructSecureFiles[i].name);
+            }
+            GlobalFunctions.CurrentPassword = ps;
+            dlg.Dispose();
         }
         /// <summary>
         /// Action:When a new node is selected<br/>
@@ -696,7 +706,7 @@ namespace SecurePrivacy
             FileStream attachmentFS = System.IO.File.Open(attFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
             BinaryReader attBR = new BinaryReader(attachmentFS);
             byte[] src_bytes;
-            string fullFileName = GlobalFunctions.temp_folder + "\\" + GlobalFunctions.m_StructSecureFiles[selected_file_index].name;
+            string fullFileName = Path.Combine(GlobalFunctions.temp_folder, GlobalFunctions.m_StructSecureFiles[selected_file_index].name);//GDI+ opens it outside MONO_IOMAP
             if (System.IO.File.Exists(fullFileName))
             {
                 System.IO.FileInfo tmpFileInfo = new FileInfo(fullFileName);

@@ -53,13 +53,41 @@ namespace SecurePrivacy
 
         public static
         void InsertNewFolder (int parent, int same_level_next, int same_level_pre, int first_sub, int first_file, int current_folder_index) {
+            GlobalFunctions.StructSecureFile f = GlobalFunctions.m_StructSecureFiles[current_folder_index];
+            f.parent_folder = parent; f.same_level_next = same_level_next; f.same_level_pre = same_level_pre; f.sub_folder = first_sub; f.first_file = first_file;
+            GlobalFunctions.m_StructSecureFiles[current_folder_index] = f;
+            WriteIndexRecord (current_folder_index);
              // New Folder's previous same level folder's same_level_next should backup the new folder's index first
-            SetSameLevelNextForSameLevelPrevious (same_level_pre, current_folder_index);
+            if (same_level_pre != -1)
+                SetSameLevelNextForSameLevelPrevious (same_level_pre, current_folder_index);
+            else
+                SetFirstSubFolder (parent, current_folder_index);
+            if (same_level_next != -1)
+                SetSameLevelPreForSameLevelNext (same_level_next, current_folder_index);
         }
 
-        public static void SetSameLevelNextForSameLevelPrevious (int same_level_pre, int new_index) { GlobalFunctions.m_StructSecureFiles[same_level_pre].Set_Same_level_next (new_index); }
-        public static void DeleteFolder (int deleted_folder) {}
-        public static void SetSameLevelPreForSameLevelNext (int sou_index, int new_index) { GlobalFunctions.m_StructSecureFiles[sou_index].Set_Same_level_pre (new_index); }
+        public static void SetSameLevelNextForSameLevelPrevious (int same_level_pre, int new_index) { GlobalFunctions.StructSecureFile f = GlobalFunctions.m_StructSecureFiles[same_level_pre]; f.Set_Same_level_next (new_index); GlobalFunctions.m_StructSecureFiles[same_level_pre] = f; WriteIndexRecord (same_level_pre); }
+        public static void DeleteFolder (int deleted_folder) {
+            GlobalFunctions.StructSecureFile f = GlobalFunctions.m_StructSecureFiles[deleted_folder];
+            f.deleted = true;
+            GlobalFunctions.m_StructSecureFiles[deleted_folder] = f;
+            WriteIndexRecord (deleted_folder);
+            if (f.same_level_pre != -1)
+                SetSameLevelNextForSameLevelPrevious (f.same_level_pre, f.same_level_next);
+            else
+                SetFirstSubFolder (f.parent_folder, f.same_level_next);
+            if (f.same_level_next != -1)
+                SetSameLevelPreForSameLevelNext (f.same_level_next, f.same_level_pre);
+        }
+        public static void SetSameLevelPreForSameLevelNext (int sou_index, int new_index) { GlobalFunctions.StructSecureFile f = GlobalFunctions.m_StructSecureFiles[sou_index]; f.Set_Same_level_pre (new_index); GlobalFunctions.m_StructSecureFiles[sou_index] = f; WriteIndexRecord (sou_index); }
+        // a parent folder's sub_folder points to its first sub folder
+        static void SetFirstSubFolder (int parent, int first_sub) { GlobalFunctions.StructSecureFile f = GlobalFunctions.m_StructSecureFiles[parent]; f.sub_folder = first_sub; GlobalFunctions.m_StructSecureFiles[parent] = f; WriteIndexRecord (parent); }
+        static void WriteIndexRecord (int i) {
+            byte[] rec = GlobalFunctions.StructToByteArray (GlobalFunctions.m_StructSecureFiles[i]);
+            GlobalFunctions.db_idx_fs_bw.Seek (GlobalFunctions.getDbIndexFileSeekPosition (i), System.IO.SeekOrigin.Begin);
+            GlobalFunctions.db_idx_fs_bw.Write (rec, 0, rec.Length);
+            GlobalFunctions.db_idx_fs_bw.Flush ();
+        }
         public static void DeleteFile () {}
         public static void InsertNewFile (){ }
         public static void UpdateFile () { }
