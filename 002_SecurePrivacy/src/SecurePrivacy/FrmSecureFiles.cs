@@ -552,6 +552,8 @@ namespace SecurePrivacy
                 toolStripBtnAddFileToDB.Enabled = true;
                 toolStripBtnAddFolderToDB.Enabled = true;
                 toolStripMenuItem13.Enabled = true;
+                toolStripMenuItem7.Enabled = true; //其他功能
+                decryptFromDBToolStripMenuItem.Enabled = true;
                 int cur_folder_idx = Int32.Parse(e.Node.Name);
                 displayFileInSelectedFolder(cur_folder_idx);
             }
