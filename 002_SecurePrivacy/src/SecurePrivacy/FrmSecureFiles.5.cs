@@ -42,10 +42,7 @@ namespace SecurePrivacy
             GlobalFunctions.StructSecureFile folder = GlobalFunctions.m_StructSecureFiles[idx];
             folder.name = e.Label.Trim();
             GlobalFunctions.m_StructSecureFiles[idx] = folder;
-            byte[] rec = GlobalFunctions.StructToByteArray(folder);
-            GlobalFunctions.db_idx_fs_bw.Seek(GlobalFunctions.getDbIndexFileSeekPosition(idx), SeekOrigin.Begin);
-            GlobalFunctions.db_idx_fs_bw.Write(rec, 0, rec.Length);
-            GlobalFunctions.db_idx_fs_bw.Flush();
+            IndexManagement.WriteIndexRecord(idx);
             toolStripLblCurFolder.Text = folder.name;
         }
 

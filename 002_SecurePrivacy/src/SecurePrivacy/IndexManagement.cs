@@ -82,7 +82,7 @@ namespace SecurePrivacy
         public static void SetSameLevelPreForSameLevelNext (int sou_index, int new_index) { GlobalFunctions.StructSecureFile f = GlobalFunctions.m_StructSecureFiles[sou_index]; f.Set_Same_level_pre (new_index); GlobalFunctions.m_StructSecureFiles[sou_index] = f; WriteIndexRecord (sou_index); }
         // a parent folder's sub_folder points to its first sub folder
         static void SetFirstSubFolder (int parent, int first_sub) { GlobalFunctions.StructSecureFile f = GlobalFunctions.m_StructSecureFiles[parent]; f.sub_folder = first_sub; GlobalFunctions.m_StructSecureFiles[parent] = f; WriteIndexRecord (parent); }
-        static void WriteIndexRecord (int i) {
+        internal static void WriteIndexRecord (int i) {
             byte[] rec = GlobalFunctions.StructToByteArray (GlobalFunctions.m_StructSecureFiles[i]);
             GlobalFunctions.db_idx_fs_bw.Seek (GlobalFunctions.getDbIndexFileSeekPosition (i), System.IO.SeekOrigin.Begin);
             GlobalFunctions.db_idx_fs_bw.Write (rec, 0, rec.Length);
