@@ -35,7 +35,7 @@ namespace LicenseService
             string url = "http://127.0.0.1:" + args[0] + "/WcfWebService.svc";
             string tickets = Path.GetFullPath(args.Length > 1 ? args[1] : "tickets.txt");
             ServiceHost host = new ServiceHost(new LicenseService(tickets), new Uri(url));
-            host.AddServiceEndpoint(typeof(IIxneLorWcfWebService), new BasicHttpBinding(), "");
+            host.AddServiceEndpoint(typeof(IIxneLorWcfWebService), new BasicHttpBinding() { HostNameComparisonMode = HostNameComparisonMode.Exact }, "");
             host.Open();
             Console.WriteLine("Listening on " + url + ", tickets in " + tickets);
             Thread.Sleep(Timeout.Infinite);
