@@ -4,7 +4,7 @@
 #   license_start     the licence and support service stand-in (stubs/LicenseService) on 127.0.0.1:$LICENSE_PORT
 #   services_stop     stops all of them
 STUBS_DIR=$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)
-RUN_DIR=${RUN_DIR:-$STUBS_DIR/../.run}
+RUN_DIR=${RUN_DIR:-${TMPDIR:-/tmp}/backend-stand-ins}
 PG_PORT=${PG_PORT:-55432}
 TDS_PORT=${TDS_PORT:-51433}
 LICENSE_PORT=${LICENSE_PORT:-8733}
