@@ -40,8 +40,9 @@ license_start() {
     export LICENSE_TICKETS="$RUN_DIR/tickets.txt"
     mono "$STUBS_DIR/LicenseService/bin/Debug/net48/LicenseService.exe" "$LICENSE_PORT" "$LICENSE_TICKETS" >"$RUN_DIR/license.log" 2>&1 &
     echo $! >"$RUN_DIR/license.pid"
-    for i in $(seq 100); do
-        (echo >"/dev/tcp/127.0.0.1/$LICENSE_PORT") 2>/dev/null && return 0
+    for i in $(seq 100); do   # until the service answers an HTTP request
+        (exec 3<>"/dev/tcp/127.0.0.1/$LICENSE_PORT" && printf 'GET /WcfWebService.svc HTTP/1.1\r\nHost: 127.0.0.1\r\nConnection: close\r\n\r\n' >&3 &&
+            read -r -t 10 line <&3 && [[ $line == HTTP* ]]) 2>/dev/null && return 0
         sleep 0.2
     done
     return 1
