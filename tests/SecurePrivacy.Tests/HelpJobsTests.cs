@@ -31,10 +31,14 @@ namespace SecurePrivacy.Tests
                 dlg.txtSubject.Text = subject;
                 dlg.txtDescription.Text = "The password is refused.";
                 dlg.txtEmail.Text = "user@example.com";
-                dlg.SendTicket();
-                Assert.StartsWith("Suc:Ticket ", dlg.lblAnswer.Text);
+                // sent again on the kept-alive connection, each answer comes back before the call's timeout
+                for (int i = 0; i < 3; i++)
+                {
+                    dlg.SendTicket();
+                    Assert.StartsWith("Suc:Ticket ", dlg.lblAnswer.Text);
+                }
             }
-            string ticket = File.ReadAllLines(Environment.GetEnvironmentVariable("LICENSE_TICKETS")).Single(l => l.Contains(subject));
+            string ticket = File.ReadAllLines(Environment.GetEnvironmentVariable("LICENSE_TICKETS")).First(l => l.Contains(subject));
             Assert.Contains("user@example.com", ticket);
         }
 
@@ -42,6 +46,7 @@ namespace SecurePrivacy.Tests
         public void S22_CheckUpdateShowsNewerVersions()
         {
             using (CheckUpdate dlg = new CheckUpdate())
+            for (int i = 0; i < 2; i++)
             {
                 dlg.CheckNewerVersions();
                 DataTable dt = (DataTable)dlg.gridVersions.DataSource;

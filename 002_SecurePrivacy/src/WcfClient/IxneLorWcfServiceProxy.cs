@@ -3,6 +3,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using IxneLorWcfService;
 using System.Data;
+using System.Threading.Tasks;
 
 namespace WcfClient {
     class IxneLorWcfServiceProxy {
@@ -14,6 +15,8 @@ namespace WcfClient {
 
         string web_service_uri = System.Configuration.ConfigurationManager.AppSettings["LicenseServiceUrl"] ?? @"http://www.license-service.example/WcfWebService.svc";
 
+        // Each call runs on a pool thread: Mono's HttpWebRequest resumes on the caller's SynchronizationContext,
+        // which a UI thread blocked in the call would not run until the call timed out.
         private class MyWcfServiceControlClient :
                                 ClientBase<IIxneLorWcfWebService>, IIxneLorWcfWebService {
             public MyWcfServiceControlClient(Binding binding,
@@ -23,7 +26,7 @@ namespace WcfClient {
             public DataTable ExecSQL(string user_name, string pwd, string sql) {
                 DataTable _result = null;
                 try {
-                    _result = Channel.ExecSQL(user_name, pwd, sql);
+                    _result = Task.Run(() => Channel.ExecSQL(user_name, pwd, sql)).GetAwaiter().GetResult();
                     return _result; //DataTable
                 }
                 catch (Exception) {
@@ -33,7 +36,7 @@ namespace WcfClient {
             public DataTable CheckNewerVersions(string software_id, string current_version) {               
                 DataTable _result = null;
                 try {
-                    _result = Channel.CheckNewerVersions(software_id, current_version);
+                    _result = Task.Run(() => Channel.CheckNewerVersions(software_id, current_version)).GetAwaiter().GetResult();
                     return _result; //DataTable
                 }
                 catch (Exception) {
@@ -44,7 +47,7 @@ namespace WcfClient {
                 //version 1.2.2.99
                 string _result = "Fail";
                 try {
-                    _result = Channel.GetUsagePeriodOnline(software_id, encrypted_cpu_id);
+                    _result = Task.Run(() => Channel.GetUsagePeriodOnline(software_id, encrypted_cpu_id)).GetAwaiter().GetResult();
                     return _result; //string
                 }
                 catch (Exception) {
@@ -55,7 +58,7 @@ namespace WcfClient {
                 //version1.2.2.130: Can't simply delete it, because many old versions will call it.
                 string _result = "Suc";
                 try {
-                    _result = Channel.CheckLicenseOnline(sale_id, software_id, user_CPU_id, Act_user_ext_IP);
+                    _result = Task.Run(() => Channel.CheckLicenseOnline(sale_id, software_id, user_CPU_id, Act_user_ext_IP)).GetAwaiter().GetResult();
                     return _result; //string
                 }
                 catch (Exception) {
@@ -66,7 +69,7 @@ namespace WcfClient {
                 //version1.2.2.133: new license key (random string).
                 string _result = "Suc";
                 try {
-                    _result = Channel.CheckLicenseOnline_New(license_key, software_id, user_CPU_id, Act_user_ext_IP);
+                    _result = Task.Run(() => Channel.CheckLicenseOnline_New(license_key, software_id, user_CPU_id, Act_user_ext_IP)).GetAwaiter().GetResult();
                     return _result; //string
                 }
                 catch (Exception) {
@@ -76,7 +79,7 @@ namespace WcfClient {
             public string CreateTicket(string sup_type_id, string sup_subject, string sup_description, string email, string user_IP) {
                 string _result = "Suc";
                 try {
-                    _result = Channel.CreateTicket(sup_type_id, sup_subject, sup_description, email, user_IP);
+                    _result = Task.Run(() => Channel.CreateTicket(sup_type_id, sup_subject, sup_description, email, user_IP)).GetAwaiter().GetResult();
                     return _result; //string
                 }
                 catch (Exception ex) {
@@ -87,7 +90,7 @@ namespace WcfClient {
                                                             string encoded_external_IP, string encoded_internal_IP) {
                 string _result = "Suc";
                 try {
-                    _result = Channel.ActivateLicenseOnline(encoded_sale_id, software_id, hash_key_codes1, hash_key_codes2, hash_key_codes3, hash_key_codes4, encode_cpuID, encoded_external_IP, encoded_internal_IP);
+                    _result = Task.Run(() => Channel.ActivateLicenseOnline(encoded_sale_id, software_id, hash_key_codes1, hash_key_codes2, hash_key_codes3, hash_key_codes4, encode_cpuID, encoded_external_IP, encoded_internal_IP)).GetAwaiter().GetResult();
                     return _result; //string
                 }
                 catch (Exception ex) {
@@ -98,7 +101,7 @@ namespace WcfClient {
 //version1.2.2.133: new license key (random string).
                 string _result = "Suc";
                 try {
-                    _result = Channel.ActivateLicenseOnline_New(encoded_sale_id, software_id, encode_cpuID, encoded_external_IP, encoded_internal_IP);
+                    _result = Task.Run(() => Channel.ActivateLicenseOnline_New(encoded_sale_id, software_id, encode_cpuID, encoded_external_IP, encoded_internal_IP)).GetAwaiter().GetResult();
                     return _result; //string
                 }
                 catch (Exception ex) {
@@ -108,7 +111,7 @@ namespace WcfClient {
             public string SendUserIPInfo(string value) {
                 string _result = null;
                 try {
-                    _result = Channel.SendUserIPInfo(value);
+                    _result = Task.Run(() => Channel.SendUserIPInfo(value)).GetAwaiter().GetResult();
                     return _result; //string
                 }
                 catch (Exception ex) {
