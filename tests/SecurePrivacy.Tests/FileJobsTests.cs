@@ -236,20 +236,30 @@ namespace SecurePrivacy.Tests
             TreeNode myFiles = Node;
             Click("toolStripMenuItemNewFolder_Click");
             TreeNode other = Node;
-            Node = myFiles;
-            Row("note.txt");
-            Click("copyFileToolStripMenuItem_Click");
-            Node = other;
-            Click("pasteToolStripMenuItem_Click");
+            foreach (string f in new[] { "note.txt", "big.bin" })
+            {
+                Node = myFiles;
+                Row(f);
+                Click("copyFileToolStripMenuItem_Click");
+                Node = other;
+                Click("pasteToolStripMenuItem_Click");
+            }
             Node = myFiles;
             Row("pic.png");
             Click("cutFileToolStripMenuItem_Click");
             Node = other;
             Click("pasteToolStripMenuItem_Click");
-            Assert.Equal(new[] { "note.txt", "pic.png" }, Names());
+            Assert.Equal(new[] { "big.bin", "note.txt", "pic.png" }, Names());
             Assert.Equal("hello world", Text("note.txt"));
+            // the copy of the file kept through an attachment opens byte for byte, and so does the original
+            string opened = Path.Combine(temp_folder, "big.bin");
+            Open("big.bin");
+            Assert.Equal(big, File.ReadAllBytes(opened));
+            File.Delete(opened);
             Node = myFiles;
             Assert.Equal(new[] { "big.bin", "doc.pdf", "note.txt" }, Names());
+            Open("big.bin");
+            Assert.Equal(big, File.ReadAllBytes(opened));
         }
 
         [Fact]

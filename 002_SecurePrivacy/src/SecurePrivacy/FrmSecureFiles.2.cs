@@ -561,6 +561,8 @@ namespace SecurePrivacy
             souBR.Read(aSEncryptedContent.key, 0, GlobalFunctions.Key_len[index]);
             //ESC file content
             int content_len = len - aSEncryptedContent.IV.Length - aSEncryptedContent.key.Length - arr.Length - 1 - psLen;//1 = byte b
+            if (attach_flag != 0)
+                content_len += 4 * (2 + attach_flag);//positions of the encrypted blocks, one int each
             aSEncryptedContent.content = new byte[content_len];
             souBR.Read(aSEncryptedContent.content, 0, content_len);
 
