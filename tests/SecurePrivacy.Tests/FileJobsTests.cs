@@ -196,6 +196,26 @@ namespace SecurePrivacy.Tests
             frm.textBoxEdit.Text = "saved on leaving";
             Assert.Equal(new[] { SaveText }, Run(() => { Row("pic.png"); Click("openToolStripMenuItem_Click"); }, Press("Yes")));
             Assert.Equal("saved on leaving", Text("note.txt"));
+            // grown past its container, a middle and a first text move into deleted files' space and keep their place
+            File.WriteAllText(In("mid.txt"), new string('m', 2000));
+            File.WriteAllText(In("end.txt"), "end");
+            Call("AddExistedFileIntoAFolder", In("mid.txt"));
+            Call("AddExistedFileIntoAFolder", In("end.txt"));
+            int midIdx = Row("mid.txt"), bigIdx = Row("big.bin");
+            Click("deleteToolStripMenuItem_Click", Dlg<ConfirmDelete>(d => { d.txtPwd.Text = "secret"; d.btnOK.PerformClick(); }));
+            string[] texts = { new string('M', 3000), new string('N', 1500) };
+            Open("mid.txt");
+            frm.textBoxEdit.Text = texts[0];
+            Click("toolStripButton1_Click_1");
+            Open("note.txt");
+            frm.textBoxEdit.Text = texts[1];
+            Click("toolStripButton1_Click_1");
+            Assert.True(Row("mid.txt") == bigIdx && Row("note.txt") == midIdx);
+            Call("readDbFolderAndFiles");
+            Node = frm.treeViewFolders.Nodes[0].Nodes[0];
+            Assert.Equal(new[] { "note.txt", "pic.png", "doc.pdf", "mid.txt", "end.txt" }, frm.secureDt.Rows.Cast<DataRow>().Select(r => (string)r["FileName"]));
+            Assert.Equal(new[] { texts[1], texts[0], "end" }, new[] { "note.txt", "mid.txt", "end.txt" }.Select(f => Text(f)));
+            Assert.Empty(Open("pic.png"));
         }
 
         [Fact]

@@ -222,6 +222,11 @@ namespace SecurePrivacy
                     GlobalFunctions.db_idx_fs_bw.Seek(4, System.IO.SeekOrigin.Begin);
                     GlobalFunctions.db_idx_fs_bw.Write(db_idx_t);
                     GlobalFunctions.db_idx_fs_bw.Flush();
+                }
+                else
+                {
+                    GlobalFunctions.m_StructSecureFiles[deleted_file_index] = tmp_StructSecureFile;
+                }
 
                     if (GlobalFunctions.m_StructSecureFiles[edited_file_index].same_level_pre != -1)
                     {
@@ -265,11 +270,6 @@ namespace SecurePrivacy
 
                     GlobalFunctions.db_idx_fs_bw.Flush();
                     CheckAndAddNewIndexSpaceInFile();
-                }
-                else
-                {
-                    GlobalFunctions.m_StructSecureFiles[deleted_file_index] = tmp_StructSecureFile;
-                }
                 tmp_idx_content = GlobalFunctions.StructToByteArray(tmp_StructSecureFile);
                 dbIndexSeekPosition = GlobalFunctions.getDbIndexFileSeekPosition(file_index);
                 GlobalFunctions.db_idx_fs_bw.Seek(dbIndexSeekPosition, System.IO.SeekOrigin.Begin);
