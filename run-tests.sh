@@ -11,6 +11,8 @@ fi
 trap 'services_stop; [ -n "${xvfb:-}" ] && kill $xvfb' EXIT
 dotnet build BackEnd.slnx -v q -nologo || exit 1
 mkdir -p "$RUN_DIR" && rm -f "$RUN_DIR/tests.log"
+# Mono's file dialogs open in the desktop folder and refuse a typed path while that folder is missing
+[ -d "${XDG_DESKTOP_DIR:-$HOME/Desktop}" ] || export XDG_DESKTOP_DIR="$RUN_DIR"
 pg_start && sqlserver_start && license_start || exit 1
 rc=0
 for t in tests/*.Tests; do
