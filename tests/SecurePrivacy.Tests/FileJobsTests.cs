@@ -256,7 +256,16 @@ namespace SecurePrivacy.Tests
             TreeNode myFiles = Node;
             Click("toolStripMenuItemNewFolder_Click");
             TreeNode other = Node;
-            foreach (string f in new[] { "note.txt", "big.bin" })
+            // a.txt's copy goes into b.txt's freed space, just before c.txt
+            string[] abc = { new string('a', 3000), new string('b', 2800), new string('c', 5000), new string('A', 3600) };
+            for (int i = 0; i < 3; i++)
+                File.WriteAllText(In("abc"[i] + ".txt"), abc[i]);
+            Node = myFiles;
+            foreach (string f in new[] { "a.txt", "b.txt", "c.txt" })
+                Call("AddExistedFileIntoAFolder", In(f));
+            Row("b.txt");
+            Click("deleteToolStripMenuItem_Click", Dlg<ConfirmDelete>(d => { d.txtPwd.Text = "secret"; d.btnOK.PerformClick(); }));
+            foreach (string f in new[] { "a.txt", "note.txt", "big.bin" })
             {
                 Node = myFiles;
                 Row(f);
@@ -269,15 +278,22 @@ namespace SecurePrivacy.Tests
             Click("cutFileToolStripMenuItem_Click");
             Node = other;
             Click("pasteToolStripMenuItem_Click");
-            Assert.Equal(new[] { "big.bin", "note.txt", "pic.png" }, Names());
+            Assert.Equal(new[] { "a.txt", "big.bin", "note.txt", "pic.png" }, Names());
             Assert.Equal("hello world", Text("note.txt"));
+            Open("a.txt");
+            frm.textBoxEdit.Text = abc[3];
+            Click("toolStripButton1_Click_1");
             // the copy of the file kept through an attachment opens byte for byte, and so does the original
             string opened = Path.Combine(temp_folder, "big.bin");
             Open("big.bin");
             Assert.Equal(big, File.ReadAllBytes(opened));
             File.Delete(opened);
-            Node = myFiles;
-            Assert.Equal(new[] { "big.bin", "doc.pdf", "note.txt" }, Names());
+            Call("readDbFolderAndFiles");
+            Node = frm.treeViewFolders.Nodes[0].Nodes[0].Nodes[0];
+            Assert.Equal(abc[3], Text("a.txt"));
+            Node = frm.treeViewFolders.Nodes[0].Nodes[0];
+            Assert.Equal(new[] { "a.txt", "big.bin", "c.txt", "doc.pdf", "note.txt" }, Names());
+            Assert.Equal(new[] { abc[0], abc[2] }, new[] { "a.txt", "c.txt" }.Select(f => Text(f)));
             Open("big.bin");
             Assert.Equal(big, File.ReadAllBytes(opened));
         }

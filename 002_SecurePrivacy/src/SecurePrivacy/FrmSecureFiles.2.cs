@@ -429,6 +429,7 @@ namespace SecurePrivacy
             {
                 writepos = GlobalFunctions.m_StructSecureFiles[removed_des_index].begin_pos;
                 m_StructSecureFile_temp.begin_pos = writepos;
+                m_StructSecureFile_temp.container_size = GlobalFunctions.m_StructSecureFiles[removed_des_index].container_size;
             }
 
             GlobalFunctions.db_fs_bw.Seek((int)writepos, System.IO.SeekOrigin.Begin);
