@@ -205,8 +205,11 @@ namespace SecurePrivacy.Tests
             Click("deleteToolStripMenuItem_Click", Dlg<ConfirmDelete>(d => { d.txtPwd.Text = "secret"; d.btnOK.PerformClick(); }));
             string[] texts = { new string('M', 3000), new string('N', 1500) };
             Open("mid.txt");
-            frm.textBoxEdit.Text = texts[0];
+            frm.textBoxEdit.Text = new string('m', 3000);
             Click("toolStripButton1_Click_1");
+            // saved again where it moved to
+            frm.textBoxEdit.Text = texts[0];
+            Assert.Empty(Run(() => Click("toolStripButton1_Click_1")));
             Open("note.txt");
             frm.textBoxEdit.Text = texts[1];
             Click("toolStripButton1_Click_1");
@@ -271,6 +274,7 @@ namespace SecurePrivacy.Tests
                 Row(f);
                 Click("copyFileToolStripMenuItem_Click");
                 Node = other;
+                Assert.True(frm.toolStripBtnPaste.Enabled);
                 Click("pasteToolStripMenuItem_Click");
             }
             Node = myFiles;
@@ -318,6 +322,7 @@ namespace SecurePrivacy.Tests
             Row("big.bin");
             Click("exportFileAsToolStripMenuItem_Click", Pick(Path.Combine(outDir, "big-copy.bin")));
             Assert.Equal(big, File.ReadAllBytes(Path.Combine(outDir, "big-copy.bin")));
+            File.WriteAllText(Path.Combine(outDir, "note.txt"), "older draft");// as long as note.txt
             Click("exportFilesFromSelectedFolderToolStripMenuItem_Click", Folder(outDir, "secret"));
             foreach (string f in new[] { "note.txt", "pic.png", "big.bin", "doc.pdf" })
                 Assert.Equal(File.ReadAllBytes(In(f)), File.ReadAllBytes(Path.Combine(outDir, f)));
@@ -346,7 +351,7 @@ namespace SecurePrivacy.Tests
         {
             frm.txtPassword.Text = "gsp-pw";
             Click("encryptSingleFileToolStripMenuItem_Click", Pick(In("note.txt")), Press("OK"));
-            File.Delete(In("note.txt"));
+            File.WriteAllText(In("note.txt"), "hello world, edited later");
             Click("toolStripBtnDecryptSingle_Click", Pick(In("note.txt.gsp")), Press("OK"));
             Assert.Equal("hello world", File.ReadAllText(In("note.txt")));
             Click("encryptFolderToolStripMenuItem_Click", Folder(src, "gsp-pw"));

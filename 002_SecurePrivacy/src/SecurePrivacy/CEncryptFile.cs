@@ -257,7 +257,7 @@ namespace SecurePrivacy
         {
             using (FileStream inFileStream = File.OpenRead(inFile))
             {
-                using (FileStream outFileStream = File.OpenWrite(outFile))
+                using (FileStream outFileStream = File.Create(outFile))
                 {
                     long infileSize = inFileStream.Length;
                     int infileSizeTotal = (int)infileSize;
@@ -309,7 +309,7 @@ namespace SecurePrivacy
         {
             using (FileStream inFileStream = File.OpenRead(inFile))
             {
-                using (FileStream outFileStream = File.OpenWrite(outFile))
+                using (FileStream outFileStream = File.Create(outFile))
                 {
                     long infileSize = inFileStream.Length;
                     int infileSizeTotal = (int)infileSize;
@@ -387,45 +387,47 @@ namespace SecurePrivacy
                         orginalSize = br.ReadInt64();
                         br.ReadInt32();
                         String temp = br.ReadString();
-                        oFileName = outFile + "." + temp;
-                        FileStream outFileStream = File.OpenWrite(oFileName);
-                        ulong tag = br.ReadUInt64();
-                        if (CEncryptFile.FC_TAG != tag)
+                        oFileName = outFile + "." + temp.Substring(temp.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+                        using (FileStream outFileStream = File.Create(oFileName))
                         {
-                            throw new CryptoHelpException("File Corrupted!");
-                        }
+                            ulong tag = br.ReadUInt64();
+                            if (CEncryptFile.FC_TAG != tag)
+                            {
+                                throw new CryptoHelpException("File Corrupted!");
+                            }
 
-                        long n = orginalSize / CEncryptFile.BUFFER_SIZE;
-                        long m = orginalSize % CEncryptFile.BUFFER_SIZE;
+                            long n = orginalSize / CEncryptFile.BUFFER_SIZE;
+                            long m = orginalSize % CEncryptFile.BUFFER_SIZE;
                         
-                        for (int i = 0; i < n; i++)
-                        { 
-                            bytesRead = decStream.Read(buffer, 0, buffer.Length);
-                            outFileStream.Write(buffer, 0, bytesRead);
-                            hashStream.Write(buffer, 0, bytesRead);
-                            bytesWrite += bytesRead;
-                            totalBytesWrite += bytesRead;
-                            callback(0, infileSizeTotal, bytesWrite);
-                        }
-                        if (m > 0)
-                        {                                                        
-                            bytesRead = decStream.Read(buffer, 0, (int)(m));
-                            outFileStream.Write(buffer, 0, bytesRead);
-                            hashStream.Write(buffer, 0, bytesRead);
-                            bytesWrite += bytesRead;
-                            totalBytesWrite += bytesRead;
-                            callback(0, infileSizeTotal, bytesWrite);
-                        }
-                        hashStream.FlushFinalBlock();
-                        hashStream.Close();
-                        outFileStream.Flush();
-                        outFileStream.Close();
-                        byte[] hashval = hash.Hash;
-                        byte[] hashfile = new byte[hash.HashSize / 8];
-                        bytesRead = decStream.Read(hashfile, 0, hashfile.Length);
-                        if (hashfile.Length != bytesRead || !CheckByteArrays(hashfile, hashval))
-                        {
-                            throw new CryptoHelpException("Password incorrect!");
+                            for (int i = 0; i < n; i++)
+                            { 
+                                bytesRead = decStream.Read(buffer, 0, buffer.Length);
+                                outFileStream.Write(buffer, 0, bytesRead);
+                                hashStream.Write(buffer, 0, bytesRead);
+                                bytesWrite += bytesRead;
+                                totalBytesWrite += bytesRead;
+                                callback(0, infileSizeTotal, bytesWrite);
+                            }
+                            if (m > 0)
+                            {                                                        
+                                bytesRead = decStream.Read(buffer, 0, (int)(m));
+                                outFileStream.Write(buffer, 0, bytesRead);
+                                hashStream.Write(buffer, 0, bytesRead);
+                                bytesWrite += bytesRead;
+                                totalBytesWrite += bytesRead;
+                                callback(0, infileSizeTotal, bytesWrite);
+                            }
+                            hashStream.FlushFinalBlock();
+                            hashStream.Close();
+                            outFileStream.Flush();
+                            outFileStream.Close();
+                            byte[] hashval = hash.Hash;
+                            byte[] hashfile = new byte[hash.HashSize / 8];
+                            bytesRead = decStream.Read(hashfile, 0, hashfile.Length);
+                            if (hashfile.Length != bytesRead || !CheckByteArrays(hashfile, hashval))
+                            {
+                                throw new CryptoHelpException("Password incorrect!");
+                            }
                         }
                     }
                 }
@@ -476,45 +478,47 @@ namespace SecurePrivacy
                             filepath = Application.StartupPath + "\\";
                         }
                         String temp = br.ReadString();
-                        oFileName = filepath + temp;
-                        FileStream outFileStream = File.OpenWrite(oFileName);
-                        ulong tag = br.ReadUInt64();
-                        if (CEncryptFile.FC_TAG != tag)
+                        oFileName = filepath + temp.Substring(temp.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+                        using (FileStream outFileStream = File.Create(oFileName))
                         {
-                            throw new CryptoHelpException("File Corrupted!");
-                        }
+                            ulong tag = br.ReadUInt64();
+                            if (CEncryptFile.FC_TAG != tag)
+                            {
+                                throw new CryptoHelpException("File Corrupted!");
+                            }
 
-                        long n = orginalSize / CEncryptFile.BUFFER_SIZE;
-                        long m = orginalSize % CEncryptFile.BUFFER_SIZE;
+                            long n = orginalSize / CEncryptFile.BUFFER_SIZE;
+                            long m = orginalSize % CEncryptFile.BUFFER_SIZE;
 
-                        for (int i = 0; i < n; i++)
-                        {
-                            bytesRead = decStream.Read(buffer, 0, buffer.Length);
-                            outFileStream.Write(buffer, 0, bytesRead);
-                            hashStream.Write(buffer, 0, bytesRead);
-                            bytesWrite += bytesRead;
-                            totalBytesWrite += bytesRead;
-                            callback(0, infileSizeTotal, bytesWrite);
-                        }
-                        if (m > 0)
-                        {
-                            bytesRead = decStream.Read(buffer, 0, (int)(m));
-                            outFileStream.Write(buffer, 0, bytesRead);
-                            hashStream.Write(buffer, 0, bytesRead);
-                            bytesWrite += bytesRead;
-                            totalBytesWrite += bytesRead;
-                            callback(0, infileSizeTotal, bytesWrite);
-                        }
-                        hashStream.Flush();
-                        hashStream.Close();
-                        outFileStream.Flush();
-                        outFileStream.Close();
-                        byte[] hashval = hash.Hash;
-                        byte[] hashfile = new byte[hash.HashSize / 8];
-                        bytesRead = decStream.Read(hashfile, 0, hashfile.Length);
-                        if (hashfile.Length != bytesRead || !CheckByteArrays(hashfile, hashval))
-                        {
-                            throw new CryptoHelpException("Password incorrect!");
+                            for (int i = 0; i < n; i++)
+                            {
+                                bytesRead = decStream.Read(buffer, 0, buffer.Length);
+                                outFileStream.Write(buffer, 0, bytesRead);
+                                hashStream.Write(buffer, 0, bytesRead);
+                                bytesWrite += bytesRead;
+                                totalBytesWrite += bytesRead;
+                                callback(0, infileSizeTotal, bytesWrite);
+                            }
+                            if (m > 0)
+                            {
+                                bytesRead = decStream.Read(buffer, 0, (int)(m));
+                                outFileStream.Write(buffer, 0, bytesRead);
+                                hashStream.Write(buffer, 0, bytesRead);
+                                bytesWrite += bytesRead;
+                                totalBytesWrite += bytesRead;
+                                callback(0, infileSizeTotal, bytesWrite);
+                            }
+                            hashStream.Flush();
+                            hashStream.Close();
+                            outFileStream.Flush();
+                            outFileStream.Close();
+                            byte[] hashval = hash.Hash;
+                            byte[] hashfile = new byte[hash.HashSize / 8];
+                            bytesRead = decStream.Read(hashfile, 0, hashfile.Length);
+                            if (hashfile.Length != bytesRead || !CheckByteArrays(hashfile, hashval))
+                            {
+                                throw new CryptoHelpException("Password incorrect!");
+                            }
                         }
                     }
                 }

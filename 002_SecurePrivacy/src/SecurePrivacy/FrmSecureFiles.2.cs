@@ -72,7 +72,7 @@ namespace SecurePrivacy
             if (File.Exists(fullName))
             {
                 FileInfo f = new FileInfo(fullName);
-                if (f.Length != byteContent.Length)
+                if (f.Length != byteContent.Length || !CEncryptFile.CheckByteArrays(File.ReadAllBytes(fullName), byteContent))
                 {
                     FileStream fs_desUnScure = File.Open(fullName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
                     BinaryWriter db_bwdesUnScure = new System.IO.BinaryWriter(fs_desUnScure);
@@ -102,7 +102,7 @@ namespace SecurePrivacy
             if (File.Exists(tempFolder))
             {
                 FileInfo f = new FileInfo(tempFolder);
-                if (f.Length != byteContent.Length)
+                if (f.Length != byteContent.Length || !CEncryptFile.CheckByteArrays(File.ReadAllBytes(tempFolder), byteContent))
                 {
                     FileStream fs_desUnScure = File.Open(tempFolder, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
                     BinaryWriter db_bwdesUnScure = new System.IO.BinaryWriter(fs_desUnScure);
@@ -886,7 +886,7 @@ namespace SecurePrivacy
                     CloseFromExitButton = false;
                 }
             }
-            else
+            else if (e.CloseReason != CloseReason.WindowsShutDown)
             {
                 e.Cancel = true;
                 Hide();

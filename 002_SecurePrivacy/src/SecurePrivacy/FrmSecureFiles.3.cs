@@ -310,6 +310,7 @@ namespace SecurePrivacy
             }
             GlobalFunctions.db_idx_fs.Flush();
             GlobalFunctions.db_fs.Flush();
+            editing_text_file_index = file_index;
         }
 
         /// <summary>
@@ -884,6 +885,7 @@ namespace SecurePrivacy
                 {
                     ReplaceOrCopy dlgRoc = new ReplaceOrCopy();
                     DialogResult userRoc = dlgRoc.ShowDialog();
+                    dlgRoc.Dispose();
                     if (userRoc == DialogResult.Yes)
                     {
                         ReplaceExistingFile(existingFileIndex, tmp_fullname);
@@ -891,6 +893,10 @@ namespace SecurePrivacy
                     else if (userRoc == DialogResult.No)
                     {
                         AddExistedFileIntoAFolder(tmp_fullname);
+                    }
+                    else
+                    {
+                        totalCount--;
                     }
                 }
                 else

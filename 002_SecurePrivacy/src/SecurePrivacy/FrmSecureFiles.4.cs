@@ -146,13 +146,13 @@ namespace SecurePrivacy
         }
 
         /// <summary>
-        /// Enable the cut/copy/paste buttons when there are files to work on
+        /// Enable the cut/copy buttons when there are files to work on, paste also when a file was copied or cut
         /// </summary>
         private void enableFileEdit(bool on)
         {
             toolStripBtnCut.Enabled = on;
             toolStripBtnCopy.Enabled = on;
-            toolStripBtnPaste.Enabled = on;
+            toolStripBtnPaste.Enabled = on || copy_cut_file_sou_index != -1;
         }
 
         /// <summary>
