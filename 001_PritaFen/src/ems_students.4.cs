@@ -46,6 +46,8 @@ namespace PritaFen
             {
                 monthend_date_arr[enrollmentTotalArrPos] = "10-Jan-" + DateTime.Today.Year.ToString();
             }
+            else if (dosMonthArr[enrollmentTotalArrPos] != systemMonth)//July and August: June's month end
+                monthend_date_arr[enrollmentTotalArrPos] = monthend_date_arr[enrollmentTotalArrPos] + (school_year + 1).ToString();
             else
                 monthend_date_arr[enrollmentTotalArrPos] = stringtoday;
 
@@ -461,6 +463,9 @@ namespace PritaFen
                             Com.ExecuteNonQuery();
                         }
                         grade_id++;
+                        if (grade_id < 1) kg = 1;
+                        else if (grade_id < 7) kg = 2;
+                        else kg = 0;
                         grade_name = translate_grade(grade_id);
                         Com = new SqlCommand("exec ems_save_spe_edu_prgs_sum @school_id,@grade_id,@flag,@grade_name, @Regular,@Modified,@SOHKI,@KEY_prg,@Adapted, @Eagles,@HomeBased,@EHP_FastTrack,@EHP_Year1,@Total,@kg,@school_year", Con);
                         Com.Parameters.Add("@school_id", SqlDbType.Int).Value = school_id;

@@ -326,6 +326,7 @@ namespace PritaFen
 
                     }
                   }
+                    tmpCon.Close();
                 }
            }
 
@@ -392,6 +393,7 @@ namespace PritaFen
 
                         }
                     }
+                    tmpCon.Close();
                 }
             }
 

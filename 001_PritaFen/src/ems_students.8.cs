@@ -82,7 +82,7 @@ namespace PritaFen
         {
             using (SqlConnection cn = new SqlConnection(GlobalConstants.DosDB1ConString))
             {
-                SqlDataAdapter ad = new SqlDataAdapter("exec ems_get_LA_reading_marks_16_dtl_reg_id @student_reg_id", cn);
+                SqlDataAdapter ad = new SqlDataAdapter("exec ems_get_LA_reading_marks_16_dtl_reg_id @student_reg_id, @top_org_id", cn);
                 ad.SelectCommand.Parameters.Add("@student_reg_id", SqlDbType.Int).Value = student_reg_id;
                 ad.SelectCommand.Parameters.Add("@top_org_id", SqlDbType.Int).Value = top_org_id;
                 cn.Open();
@@ -97,7 +97,7 @@ namespace PritaFen
         {
             using (SqlConnection cn = new SqlConnection(GlobalConstants.DosDB1ConString))
             {
-                SqlDataAdapter ad = new SqlDataAdapter("exec ems_get_LA_reading_marks_jhs_reg_id @student_reg_id", cn);
+                SqlDataAdapter ad = new SqlDataAdapter("exec ems_get_LA_reading_marks_jhs_reg_id @student_reg_id, @top_org_id", cn);
                 ad.SelectCommand.Parameters.Add("@student_reg_id", SqlDbType.Int).Value = student_reg_id;
                 ad.SelectCommand.Parameters.Add("@top_org_id", SqlDbType.Int).Value = top_org_id;
                 cn.Open();
@@ -669,7 +669,7 @@ namespace PritaFen
                     }
                     catch (Exception ex)
                     {
-                        errmsg = top_org_id + " " + studentid + " " +CALENDARDATE.ToShortDateString() + ": " + ex.Message;
+                        errmsg += top_org_id + " " + studentid + " " +CALENDARDATE.ToShortDateString() + ": " + ex.Message;
                     }
                 }
             }

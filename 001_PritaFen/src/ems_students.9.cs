@@ -79,18 +79,20 @@ namespace PritaFen
             string strErrors = "";
             try
             {
-                SqlConnection myCon = new SqlConnection(EmsConStr);
-                myCon.Open();
+                using (SqlConnection myCon = new SqlConnection(EmsConStr))
+                {
+                    myCon.Open();
 
-                SqlCommand myCommand = new SqlCommand("sync_attendance_delete_previous", myCon);
-                myCommand.CommandType = CommandType.StoredProcedure;
-                myCommand.Parameters.Add("@startdate", SqlDbType.SmallDateTime).Value = startDate;
-                myCommand.Parameters.Add("@enddate", SqlDbType.SmallDateTime).Value = endDate;
-                myCommand.Parameters.Add("@top_org_id", SqlDbType.Int).Value = top_org_id;
-                myCommand.ExecuteNonQuery();
+                    SqlCommand myCommand = new SqlCommand("sync_attendance_delete_previous", myCon);
+                    myCommand.CommandType = CommandType.StoredProcedure;
+                    myCommand.Parameters.Add("@startdate", SqlDbType.SmallDateTime).Value = startDate;
+                    myCommand.Parameters.Add("@enddate", SqlDbType.SmallDateTime).Value = endDate;
+                    myCommand.Parameters.Add("@top_org_id", SqlDbType.Int).Value = top_org_id;
+                    myCommand.ExecuteNonQuery();
 
-                myCon.Close();
-                myCon.Dispose();
+                    myCon.Close();
+                    myCon.Dispose();
+                }
             }
             catch(Exception ex)
             {
@@ -307,12 +309,9 @@ namespace PritaFen
               
             foreach (DataRow dr in ps_dt.Rows)
             {
-                school_id = int.Parse(dr["Schoolid"].ToString());//power school's school id
-                stu_id = int.Parse(dr["ID"].ToString());//power school's student id
                 fname = dr["first_name"].ToString();
                 lname = dr["last_name"].ToString();
                 mname = dr["middle_name"].ToString();
-                grade_week_count = int.Parse(dr["grade_level"].ToString());
                 
               
                 if (dr["DOB"].ToString() != "") DOB = string.Format("{0:yyyy-MM-dd}", (DateTime)dr["DOB"]); else DOB = "";
@@ -324,6 +323,9 @@ namespace PritaFen
 
                 try
                 {
+                    school_id = int.Parse(dr["Schoolid"].ToString());//power school's school id
+                    stu_id = int.Parse(dr["ID"].ToString());//power school's student id
+                    grade_week_count = int.Parse(dr["grade_level"].ToString());
                     stu_id = Save_ems_student_profile_info_new(myCon, fname, lname, mname, stu_id, DOB, gender, student_number, top_org_id);
                     Save_ems_student_reg_info(myCon, stu_id,int.Parse(school_year),school_id, grade_week_count ,home_room, treaty_status, top_org_id);
                 }

@@ -58,7 +58,7 @@ namespace PritaFen
 				SqlCommand cmd = new SqlCommand(SqlStr, con);
 
 				con.Open();
-				string ret = cmd.ExecuteScalar().ToString();
+				string ret = Convert.ToString(cmd.ExecuteScalar());
 
 				con.Close();
 				return ret; 

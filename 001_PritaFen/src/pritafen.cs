@@ -87,12 +87,9 @@ namespace PritaFen
             foreach (DataRow dr in dt.Rows)
             {
                 // basic 
-                schoolid = int.Parse(dr["Schoolid"].ToString());
-                ps_stu_id = int.Parse(dr["ID"].ToString());
                 f_name =dr["first_name"].ToString();
                 l_name=dr["last_name"].ToString();
                 m_name = dr["middle_name"].ToString();
-                grade_level = int.Parse(dr["grade_level"].ToString());
                 if (dr["DOB"].ToString() != "") dob = string.Format("{0:yyyy-MM-dd}", ((DateTime)dr["DOB"]));
                 else dob = "";
                 if (dr["gender"].ToString() == "1") gender = true; else gender = false;
@@ -102,6 +99,9 @@ namespace PritaFen
 
                 try
                 {
+                    schoolid = int.Parse(dr["Schoolid"].ToString());
+                    ps_stu_id = int.Parse(dr["ID"].ToString());
+                    grade_level = int.Parse(dr["grade_level"].ToString());
                     ems_student_id = Save_ems_student_profile_info_new(tmpCon,f_name, l_name, m_name,
                                                                    ps_stu_id, dob, gender, prov_num,top_org_id);
                                                           
@@ -203,17 +203,19 @@ namespace PritaFen
             string syncErr = "";
             try
             {
-                SqlConnection tmpCon = new SqlConnection(GlobalConstants.DosDB1ConString);
-                tmpCon.Open();
-                SqlCommand tmpCmd = new SqlCommand("sync_attendance_delete_previous", tmpCon);
-                tmpCmd.CommandType = CommandType.StoredProcedure;
-                tmpCmd.Parameters.Add("@startdate", SqlDbType.SmallDateTime).Value = startDate;
-                tmpCmd.Parameters.Add("@enddate", SqlDbType.SmallDateTime).Value = endDate;
-                tmpCmd.Parameters.Add("@top_org_id", SqlDbType.Int).Value = top_org_id;
-                tmpCmd.ExecuteNonQuery();
+                using (SqlConnection tmpCon = new SqlConnection(GlobalConstants.DosDB1ConString))
+                {
+                    tmpCon.Open();
+                    SqlCommand tmpCmd = new SqlCommand("sync_attendance_delete_previous", tmpCon);
+                    tmpCmd.CommandType = CommandType.StoredProcedure;
+                    tmpCmd.Parameters.Add("@startdate", SqlDbType.SmallDateTime).Value = startDate;
+                    tmpCmd.Parameters.Add("@enddate", SqlDbType.SmallDateTime).Value = endDate;
+                    tmpCmd.Parameters.Add("@top_org_id", SqlDbType.Int).Value = top_org_id;
+                    tmpCmd.ExecuteNonQuery();
 
-                tmpCon.Close();
-                tmpCon.Dispose();
+                    tmpCon.Close();
+                    tmpCon.Dispose();
+                }
             }
             catch (Exception e)
             {
@@ -321,7 +323,7 @@ namespace PritaFen
                     }
                     catch (Exception e)
                     {
-                        syncErr = top_org_id + " " + stuID + " " + ms_date.ToShortDateString() + ": " + e.Message;
+                        syncErr += top_org_id + " " + stuID + " " + ms_date.ToShortDateString() + ": " + e.Message;
 
                     }
                 }

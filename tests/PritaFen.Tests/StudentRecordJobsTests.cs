@@ -219,6 +219,7 @@ namespace PritaFen.Tests
             DataRow t2 = ems_controller.ems_get_LA_reading_marks_16_dtl_term(reg, 2).Rows[0];
             Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 95, "F2" }, new[] { t2["sight_words"], t2["compreh_score"], t2["fluency_score"], t2["fluency_form_n"] });
             Assert.Equal(2, ems_controller.ems_get_LA_reading_marks_16_dtl_reg_id(reg, Org).Tables[0].Rows.Count);
+            Assert.Empty(ems_controller.ems_get_LA_reading_marks_16_dtl_reg_id(reg, "87").Tables[0].Rows);
             Assert.Equal("reads with expression", ems_controller.ems_get_LA_reading_marks_16_reg_id(reg).Rows[0]["comments"]);
             ems_controller.ems_del_LA_reading_marks_16(reg, 1);
             Assert.Single(ems_controller.ems_get_LA_reading_marks_16_dtl_reg_id(reg, Org).Tables[0].Rows);
@@ -226,6 +227,7 @@ namespace PritaFen.Tests
             ems_controller.ems_save_LA_reading_marks_jhs_new(reg, 1, "70", "", "3", "", "", "");
             ems_controller.ems_save_LA_reading_marks_jhs_new(reg, 2, "75", "120", "3", "4", "G7", "G8");
             Assert.Equal(new object[] { 70, 75 }, Col(ems_controller.ems_get_LA_reading_marks_jhs_reg_id(reg, Org).Tables[0], "compreh_score"));
+            Assert.Empty(ems_controller.ems_get_LA_reading_marks_jhs_reg_id(reg, "87").Tables[0].Rows);
             ems_controller.ems_del_LA_reading_marks_jhs(reg, 1);
             Assert.Empty(ems_controller.ems_get_LA_reading_marks_jhs_term(reg, 1).Rows);
             Assert.Equal(120, ems_controller.ems_get_LA_reading_marks_jhs_term(reg, 2).Rows[0]["fluency_score"]);

@@ -143,8 +143,9 @@ namespace PritaFen.Tests
             Assert.Equal(new[] { "2032 49198 8 R8 A Ben False" }, regs("9192202"));
             Assert.Empty(regs("9192203"));
 
-            // a later sync of the year from a DataTable: Ben has left, Dan is new; then next year's through dos_controller
-            Assert.Equal("", ems_controller.ems_sync_student_basic_demo_from_PS("922", "2032", Students(
+            // a later sync of the year from a DataTable: Ben has left, Dan is new, Gus has no grade yet; then next year's through dos_controller
+            Assert.Contains("stu ID: 9192205", ems_controller.ems_sync_student_basic_demo_from_PS("922", "2032", Students(
+                new object[] { 49198, 9192205, "Gus", "Ode", "", "", DBNull.Value, "0", "R8", "P9225" },
                 new object[] { 49197, 9192201, "Ann", "Lee", "B", 7, new DateTime(2010, 3, 4), "1", "R7B", "P9221" },
                 new object[] { 49198, 9192204, "Dan", "Fry", "", 8, DBNull.Value, "0", "R8", "P9224" })));
             Assert.Equal("", dos_controller.SyncStudentMajorInfo(Students(new object[] { 49197, 9192201, "Anne", "Lee", "B", 8, new DateTime(2010, 3, 4), "1", "R8", "P9221" }), "922", "2033"));

@@ -274,8 +274,9 @@ CREATE FUNCTION ems_save_LA_reading_marks_16_dtl_new(student_reg_id int, term_no
     compreh_form_n varchar DEFAULT NULL, fluency_form_n varchar DEFAULT NULL, star_early varchar DEFAULT NULL)
 RETURNS void LANGUAGE sql AS $$ DELETE FROM tbl_la_reading_16 WHERE student_reg_id = $1 AND term_no = $2;
    INSERT INTO tbl_la_reading_16 VALUES ($1, $2, $3, $4, NULL, NULL, $7, $8, $9, $10, $13, $5, $6, $11, $12) $$;
-CREATE FUNCTION ems_get_LA_reading_marks_16_dtl_reg_id(student_reg_id int) RETURNS SETOF tbl_la_reading_16 LANGUAGE sql AS
-$$ SELECT * FROM tbl_la_reading_16 WHERE student_reg_id = $1 ORDER BY term_no $$;
+CREATE FUNCTION ems_get_LA_reading_marks_16_dtl_reg_id(student_reg_id int, top_org_id int DEFAULT NULL) RETURNS SETOF tbl_la_reading_16
+LANGUAGE sql AS $$ SELECT * FROM tbl_la_reading_16 WHERE student_reg_id = $1 AND ($2 IS NULL OR $1 IN
+   (SELECT r.student_reg_id FROM ems_student_registration r WHERE r.top_org_id = $2)) ORDER BY term_no $$;
 CREATE FUNCTION ems_get_LA_reading_marks_16_dtl_term(student_reg_id int, term_no smallint) RETURNS SETOF tbl_la_reading_16
 LANGUAGE sql AS $$ SELECT * FROM tbl_la_reading_16 WHERE student_reg_id = $1 AND term_no = $2 $$;
 CREATE FUNCTION ems_del_LA_reading_marks_16(student_reg_id int, term_no smallint) RETURNS void LANGUAGE sql AS
@@ -289,8 +290,9 @@ CREATE FUNCTION ems_save_LA_reading_marks_jhs_new(student_reg_id int, term_no sm
     fluency_form_n varchar DEFAULT NULL) RETURNS void LANGUAGE sql AS
 $$ DELETE FROM tbl_la_reading_jhs WHERE student_reg_id = $1 AND term_no = $2;
    INSERT INTO tbl_la_reading_jhs VALUES ($1, $2, $3, $4, $5, $6, $7, $8) $$;
-CREATE FUNCTION ems_get_LA_reading_marks_jhs_reg_id(student_reg_id int) RETURNS SETOF tbl_la_reading_jhs LANGUAGE sql AS
-$$ SELECT * FROM tbl_la_reading_jhs WHERE student_reg_id = $1 ORDER BY term_no $$;
+CREATE FUNCTION ems_get_LA_reading_marks_jhs_reg_id(student_reg_id int, top_org_id int DEFAULT NULL) RETURNS SETOF tbl_la_reading_jhs
+LANGUAGE sql AS $$ SELECT * FROM tbl_la_reading_jhs WHERE student_reg_id = $1 AND ($2 IS NULL OR $1 IN
+   (SELECT r.student_reg_id FROM ems_student_registration r WHERE r.top_org_id = $2)) ORDER BY term_no $$;
 CREATE FUNCTION ems_get_LA_reading_marks_jhs_term(student_reg_id int, term_no smallint) RETURNS SETOF tbl_la_reading_jhs
 LANGUAGE sql AS $$ SELECT * FROM tbl_la_reading_jhs WHERE student_reg_id = $1 AND term_no = $2 $$;
 CREATE FUNCTION ems_del_LA_reading_marks_jhs(student_reg_id int, term_no smallint) RETURNS void LANGUAGE sql AS
