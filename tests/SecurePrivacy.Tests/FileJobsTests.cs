@@ -150,9 +150,9 @@ namespace SecurePrivacy.Tests
             Directory.CreateDirectory(imp);
             File.WriteAllText(Path.Combine(imp, "note.txt"), "replaced");
             File.WriteAllText(Path.Combine(imp, "new.txt"), "new");
-            Assert.Equal(new[] { "Choose a folder", "File exists" }, Click("toolStripMenuItem17_Click", Folder(imp, "secret"), Press("Replace")));
+            Assert.Equal(new[] { "Choose a folder", "File exists" }, Click("importFolderToolStripMenuItem_Click", Folder(imp, "secret"), Press("Replace")));
             Assert.Equal(new[] { "big.bin", "doc.pdf", "new.txt", "note.txt", "pic.png" }, Names());
-            Assert.Equal(new[] { "Choose a folder", "File exists", "File exists" }, Click("toolStripMenuItem17_Click", Folder(imp, "secret"), Press("Copy"), Press("Copy")));
+            Assert.Equal(new[] { "Choose a folder", "File exists", "File exists" }, Click("importFolderToolStripMenuItem_Click", Folder(imp, "secret"), Press("Copy"), Press("Copy")));
             Assert.Equal(new[] { "big.bin", "doc.pdf", "new.txt", "new.txt", "note.txt", "note.txt", "pic.png" }, Names());
             Assert.Equal("replaced", Text("note.txt"));
         }
@@ -191,7 +191,7 @@ namespace SecurePrivacy.Tests
             Click("toolStripButtonCancel_Click");
             Assert.Equal("hello world", frm.textBoxEdit.Text);
             frm.textBoxEdit.Text = "saved once";
-            Click("toolStripButton1_Click_1");
+            Click("toolStripButtonSaveText_Click");
             Assert.Equal("saved once", Text("note.txt"));
             frm.textBoxEdit.Text = "saved on leaving";
             Assert.Equal(new[] { SaveText }, Run(() => { Row("pic.png"); Click("openToolStripMenuItem_Click"); }, Press("Yes")));
@@ -206,13 +206,13 @@ namespace SecurePrivacy.Tests
             string[] texts = { new string('M', 3000), new string('N', 1500) };
             Open("mid.txt");
             frm.textBoxEdit.Text = new string('m', 3000);
-            Click("toolStripButton1_Click_1");
+            Click("toolStripButtonSaveText_Click");
             // saved again where it moved to
             frm.textBoxEdit.Text = texts[0];
-            Assert.Empty(Run(() => Click("toolStripButton1_Click_1")));
+            Assert.Empty(Run(() => Click("toolStripButtonSaveText_Click")));
             Open("note.txt");
             frm.textBoxEdit.Text = texts[1];
-            Click("toolStripButton1_Click_1");
+            Click("toolStripButtonSaveText_Click");
             Assert.True(Row("mid.txt") == bigIdx && Row("note.txt") == midIdx);
             Call("readDbFolderAndFiles");
             Node = frm.treeViewFolders.Nodes[0].Nodes[0];
@@ -224,9 +224,9 @@ namespace SecurePrivacy.Tests
         [Fact]
         public void S7_NewTextFile()
         {
-            Click("toolStripMenuItem5_Click", Dlg<CreateNewTextFile>(d => { d.txtFileName.Text = "todo"; d.txtPwd.Text = "todo-pw"; d.btnOK.PerformClick(); }));
+            Click("toolStripMenuItemAddNewTxt_Click", Dlg<CreateNewTextFile>(d => { d.txtFileName.Text = "todo"; d.txtPwd.Text = "todo-pw"; d.btnOK.PerformClick(); }));
             frm.textBoxEdit.Text = "buy milk";
-            Click("toolStripButton1_Click_1");
+            Click("toolStripButtonSaveText_Click");
             Assert.Equal(new[] { WrongPwd }, Open("todo.txt", "secret"));
             Assert.Equal("buy milk", Text("todo.txt", "todo-pw"));
         }
@@ -286,7 +286,7 @@ namespace SecurePrivacy.Tests
             Assert.Equal("hello world", Text("note.txt"));
             Open("a.txt");
             frm.textBoxEdit.Text = abc[3];
-            Click("toolStripButton1_Click_1");
+            Click("toolStripButtonSaveText_Click");
             // the copy of the file kept through an attachment opens byte for byte, and so does the original
             string opened = Path.Combine(temp_folder, "big.bin");
             Open("big.bin");
@@ -367,7 +367,7 @@ namespace SecurePrivacy.Tests
             Click("saveAsToolStripMenuItem_Click", Pick(jpg));
             using (Image i = Image.FromFile(jpg))
                 Assert.Equal(ImageFormat.Jpeg.Guid, i.RawFormat.Guid);
-            try { Click("openToolStripMenuItem2_Click"); }
+            try { Click("openInViewerToolStripMenuItem_Click"); }
             catch (TargetInvocationException) { }// the desktop's opener is missing here
             using (Image i = Image.FromFile(Path.Combine(temp_folder, "pic.png")))
                 Assert.Equal(ImageFormat.Jpeg.Guid, i.RawFormat.Guid);
@@ -377,12 +377,12 @@ namespace SecurePrivacy.Tests
         public void S17_CloseDocument()
         {
             Open("pic.png");
-            Click("toolStripBrnCloseDoc_Click");
+            Click("toolStripBtnCloseDoc_Click");
             Assert.True(frm.FullImg == null && !frm.pictureBoxPreview.Visible);
             Open("note.txt");
             frm.textBoxEdit.Text = "unsaved";
-            Assert.Equal(new[] { SaveText }, Click("toolStripBrnCloseDoc_Click", Press("No")));
-            Assert.True(frm.textBoxEdit.Text == "" && !frm.toolStripBrnCloseDoc.Enabled);
+            Assert.Equal(new[] { SaveText }, Click("toolStripBtnCloseDoc_Click", Press("No")));
+            Assert.True(frm.textBoxEdit.Text == "" && !frm.toolStripBtnCloseDoc.Enabled);
             Assert.Equal("hello world", Text("note.txt"));
         }
 
@@ -418,7 +418,7 @@ namespace SecurePrivacy.Tests
             Call("notifyIcon2_MouseDoubleClick", null, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
             Assert.True(frm.Visible && frm.WindowState == FormWindowState.Normal);
             frm.Hide();
-            Click("openToolStripMenuItem1_Click");
+            Click("openFromTrayToolStripMenuItem_Click");
             Assert.True(frm.Visible);
             string ask = "Are you really want to exit this program<Yes/No>";
             Assert.Equal(new[] { ask }, Click("exitToolStripMenuItem_Click", Press("No")));

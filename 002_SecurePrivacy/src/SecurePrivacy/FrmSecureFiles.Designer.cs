@@ -41,27 +41,27 @@ namespace SecurePrivacy
         internal ToolStripMenuItem folderToolStripMenuItem = new ToolStripMenuItem("F&older");
         internal ToolStripMenuItem toolStripMenuItemNewFolder = new ToolStripMenuItem("New folder...");
         internal ToolStripMenuItem toolStripMenuItemDelFolder = new ToolStripMenuItem("Delete folder");
-        internal ToolStripMenuItem toolStripMenuItem18 = new ToolStripMenuItem("&Operations");
+        internal ToolStripMenuItem operationsToolStripMenuItem = new ToolStripMenuItem("&Operations");
         internal ToolStripMenuItem encryptToDBToolStripMenuItem = new ToolStripMenuItem("Encrypt into DB");
         internal ToolStripMenuItem addNewFileToolStripMenuItem = new ToolStripMenuItem("Add file...");
         internal ToolStripMenuItem toolStripMenuItemAddNewTxt = new ToolStripMenuItem("New text file...");
-        internal ToolStripMenuItem toolStripMenuItem17 = new ToolStripMenuItem("Import files of a folder...");
-        internal ToolStripMenuItem toolStripMenuItem13 = new ToolStripMenuItem("Decrypt from DB");
+        internal ToolStripMenuItem importFolderToolStripMenuItem = new ToolStripMenuItem("Import files of a folder...");
+        internal ToolStripMenuItem decryptFromDBToolStripMenuItem = new ToolStripMenuItem("Decrypt from DB");
         internal ToolStripMenuItem exportFileAsToolStripMenuItem = new ToolStripMenuItem("Export file as...");
         internal ToolStripMenuItem exportFilesFromSelectedFolderToolStripMenuItem = new ToolStripMenuItem("Export files of selected folder...");
         internal ToolStripMenuItem deleteFileToolStripMenuItem = new ToolStripMenuItem("Delete file");
-        internal ToolStripMenuItem toolStripMenuItem6 = new ToolStripMenuItem("&DB");
+        internal ToolStripMenuItem dbToolStripMenuItem = new ToolStripMenuItem("&DB");
         internal ToolStripMenuItem setDBPasswordToolStripMenuItem = new ToolStripMenuItem("Set DB password...");
-        internal ToolStripMenuItem toolStripMenuItem7 = new ToolStripMenuItem("O&ther functions");
+        internal ToolStripMenuItem otherFunctionsToolStripMenuItem = new ToolStripMenuItem("O&ther functions");
         internal ToolStripMenuItem encryptSingleFileToolStripMenuItem = new ToolStripMenuItem("Encrypt a file to .gsp...");
         internal ToolStripMenuItem encryptFolderToolStripMenuItem = new ToolStripMenuItem("Encrypt files of a folder to .gsp...");
-        internal ToolStripMenuItem decryptFromDBToolStripMenuItem = new ToolStripMenuItem("Decrypt a .gsp file...");
+        internal ToolStripMenuItem decryptGspFileToolStripMenuItem = new ToolStripMenuItem("Decrypt a .gsp file...");
         internal ToolStripMenuItem helpToolStripMenuItem = new ToolStripMenuItem("&Help");
         internal ToolStripMenuItem howToDoToolStripMenuItem = new ToolStripMenuItem("User manual");
         internal ToolStripMenuItem technicalSupportToolStripMenuItem = new ToolStripMenuItem("Technical support...");
-        internal ToolStripMenuItem toolStripMenuItem15 = new ToolStripMenuItem("Check for updates...");
+        internal ToolStripMenuItem checkForUpdatesToolStripMenuItem = new ToolStripMenuItem("Check for updates...");
         internal ToolStripMenuItem registerToolStripMenuItem = new ToolStripMenuItem("Register...");
-        internal ToolStripMenuItem toolStripMenuItem16 = new ToolStripMenuItem("Forum...");
+        internal ToolStripMenuItem forumToolStripMenuItem = new ToolStripMenuItem("Forum...");
         internal ToolStripMenuItem aboutToolStripMenuItem = new ToolStripMenuItem("About...");
 
         internal ContextMenuStrip contextMenuStripFiles = new ContextMenuStrip();
@@ -74,11 +74,11 @@ namespace SecurePrivacy
         internal ToolStripMenuItem editFileNameToolStripMenuItem = new ToolStripMenuItem("Rename");
         internal ToolStripMenuItem changeFilePasswordToolStripMenuItem = new ToolStripMenuItem("Change password...");
         internal ContextMenuStrip contextMenuStripEdit = new ContextMenuStrip();
-        internal ToolStripMenuItem openToolStripMenuItem2 = new ToolStripMenuItem("Open in viewer");
+        internal ToolStripMenuItem openInViewerToolStripMenuItem = new ToolStripMenuItem("Open in viewer");
         internal ToolStripMenuItem saveAsToolStripMenuItem = new ToolStripMenuItem("Save as JPEG...");
         internal ContextMenuStrip contextMenuStripTray = new ContextMenuStrip();
-        internal ToolStripMenuItem openToolStripMenuItem1 = new ToolStripMenuItem("Open");
-        internal ToolStripMenuItem exitToolStripMenuItem1 = new ToolStripMenuItem("Exit");
+        internal ToolStripMenuItem openFromTrayToolStripMenuItem = new ToolStripMenuItem("Open");
+        internal ToolStripMenuItem exitFromTrayToolStripMenuItem = new ToolStripMenuItem("Exit");
 
         internal ToolStrip toolStrip1 = new ToolStrip();
         internal ToolStripButton toolStripBtnAddFileToDB = new ToolStripButton("Add file");
@@ -89,7 +89,7 @@ namespace SecurePrivacy
         internal ToolStripButton toolStripBtnPaste = new ToolStripButton("Paste");
         internal ToolStripButton toolStripButtonSaveText = new ToolStripButton("Save");
         internal ToolStripButton toolStripButtonCancel = new ToolStripButton("Cancel");
-        internal ToolStripButton toolStripBrnCloseDoc = new ToolStripButton("Close");
+        internal ToolStripButton toolStripBtnCloseDoc = new ToolStripButton("Close");
         internal StatusStrip statusStrip1 = new StatusStrip();
         internal ToolStripStatusLabel toolStripLblCurFolder = new ToolStripStatusLabel();
 
@@ -137,35 +137,35 @@ namespace SecurePrivacy
             //menus
             fileToolStripMenuItem.DropDownItems.Add(exitToolStripMenuItem);
             folderToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { toolStripMenuItemNewFolder, toolStripMenuItemDelFolder });
-            encryptToDBToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { addNewFileToolStripMenuItem, toolStripMenuItemAddNewTxt, toolStripMenuItem17 });
-            toolStripMenuItem13.DropDownItems.AddRange(new ToolStripItem[] { exportFileAsToolStripMenuItem, exportFilesFromSelectedFolderToolStripMenuItem });
-            toolStripMenuItem18.DropDownItems.AddRange(new ToolStripItem[] { encryptToDBToolStripMenuItem, toolStripMenuItem13, deleteFileToolStripMenuItem });
-            toolStripMenuItem6.DropDownItems.Add(setDBPasswordToolStripMenuItem);
-            toolStripMenuItem7.DropDownItems.AddRange(new ToolStripItem[] { encryptSingleFileToolStripMenuItem, encryptFolderToolStripMenuItem, decryptFromDBToolStripMenuItem });
-            helpToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { howToDoToolStripMenuItem, technicalSupportToolStripMenuItem, toolStripMenuItem15, registerToolStripMenuItem, toolStripMenuItem16, aboutToolStripMenuItem });
-            menuStrip1.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, folderToolStripMenuItem, toolStripMenuItem18, toolStripMenuItem6, toolStripMenuItem7, helpToolStripMenuItem });
+            encryptToDBToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { addNewFileToolStripMenuItem, toolStripMenuItemAddNewTxt, importFolderToolStripMenuItem });
+            decryptFromDBToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { exportFileAsToolStripMenuItem, exportFilesFromSelectedFolderToolStripMenuItem });
+            operationsToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { encryptToDBToolStripMenuItem, decryptFromDBToolStripMenuItem, deleteFileToolStripMenuItem });
+            dbToolStripMenuItem.DropDownItems.Add(setDBPasswordToolStripMenuItem);
+            otherFunctionsToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { encryptSingleFileToolStripMenuItem, encryptFolderToolStripMenuItem, decryptGspFileToolStripMenuItem });
+            helpToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { howToDoToolStripMenuItem, technicalSupportToolStripMenuItem, checkForUpdatesToolStripMenuItem, registerToolStripMenuItem, forumToolStripMenuItem, aboutToolStripMenuItem });
+            menuStrip1.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, folderToolStripMenuItem, operationsToolStripMenuItem, dbToolStripMenuItem, otherFunctionsToolStripMenuItem, helpToolStripMenuItem });
             contextMenuStripFiles.Items.AddRange(new ToolStripItem[] { openToolStripMenuItem, exportAsToolStripMenuItem, deleteToolStripMenuItem, cutFileToolStripMenuItem,
                 copyFileToolStripMenuItem, pasteToolStripMenuItem, editFileNameToolStripMenuItem, changeFilePasswordToolStripMenuItem });
-            contextMenuStripEdit.Items.AddRange(new ToolStripItem[] { openToolStripMenuItem2, saveAsToolStripMenuItem });
-            contextMenuStripTray.Items.AddRange(new ToolStripItem[] { openToolStripMenuItem1, exitToolStripMenuItem1 });
+            contextMenuStripEdit.Items.AddRange(new ToolStripItem[] { openInViewerToolStripMenuItem, saveAsToolStripMenuItem });
+            contextMenuStripTray.Items.AddRange(new ToolStripItem[] { openFromTrayToolStripMenuItem, exitFromTrayToolStripMenuItem });
             toolStrip1.Items.AddRange(new ToolStripItem[] { toolStripBtnAddFileToDB, toolStripBtnAddFolderToDB, toolStripBtnDecryptSingle, new ToolStripSeparator(),
-                toolStripBtnCut, toolStripBtnCopy, toolStripBtnPaste, new ToolStripSeparator(), toolStripButtonSaveText, toolStripButtonCancel, toolStripBrnCloseDoc });
+                toolStripBtnCut, toolStripBtnCopy, toolStripBtnPaste, new ToolStripSeparator(), toolStripButtonSaveText, toolStripButtonCancel, toolStripBtnCloseDoc });
             statusStrip1.Items.Add(toolStripLblCurFolder);
             //nothing to act on before a folder is selected
-            foreach (ToolStripItem item in new ToolStripItem[] { toolStripMenuItemDelFolder, toolStripMenuItem18, toolStripMenuItem6, openToolStripMenuItem, exportAsToolStripMenuItem,
+            foreach (ToolStripItem item in new ToolStripItem[] { toolStripMenuItemDelFolder, operationsToolStripMenuItem, dbToolStripMenuItem, openToolStripMenuItem, exportAsToolStripMenuItem,
                 deleteToolStripMenuItem, cutFileToolStripMenuItem, copyFileToolStripMenuItem, pasteToolStripMenuItem, editFileNameToolStripMenuItem, changeFilePasswordToolStripMenuItem,
-                toolStripBtnAddFileToDB, toolStripBtnAddFolderToDB, toolStripBtnCut, toolStripBtnCopy, toolStripBtnPaste, toolStripButtonSaveText, toolStripButtonCancel, toolStripBrnCloseDoc })
+                toolStripBtnAddFileToDB, toolStripBtnAddFolderToDB, toolStripBtnCut, toolStripBtnCopy, toolStripBtnPaste, toolStripButtonSaveText, toolStripButtonCancel, toolStripBtnCloseDoc })
             {
                 item.Enabled = false;
             }
 
             //event wiring
             exitToolStripMenuItem.Click += exitToolStripMenuItem_Click;
-            exitToolStripMenuItem1.Click += exitToolStripMenuItem_Click;
-            openToolStripMenuItem1.Click += openToolStripMenuItem1_Click;
-            toolStripMenuItemAddNewTxt.Click += toolStripMenuItem5_Click;
-            toolStripMenuItem17.Click += toolStripMenuItem17_Click;
-            toolStripBtnAddFolderToDB.Click += toolStripMenuItem17_Click;
+            exitFromTrayToolStripMenuItem.Click += exitToolStripMenuItem_Click;
+            openFromTrayToolStripMenuItem.Click += openFromTrayToolStripMenuItem_Click;
+            toolStripMenuItemAddNewTxt.Click += toolStripMenuItemAddNewTxt_Click;
+            importFolderToolStripMenuItem.Click += importFolderToolStripMenuItem_Click;
+            toolStripBtnAddFolderToDB.Click += importFolderToolStripMenuItem_Click;
             exportFileAsToolStripMenuItem.Click += exportFileAsToolStripMenuItem_Click;
             exportAsToolStripMenuItem.Click += exportFileAsToolStripMenuItem_Click;
             exportFilesFromSelectedFolderToolStripMenuItem.Click += exportFilesFromSelectedFolderToolStripMenuItem_Click;
@@ -174,14 +174,14 @@ namespace SecurePrivacy
             setDBPasswordToolStripMenuItem.Click += setDBPasswordToolStripMenuItem_Click;
             encryptSingleFileToolStripMenuItem.Click += encryptSingleFileToolStripMenuItem_Click;
             encryptFolderToolStripMenuItem.Click += encryptFolderToolStripMenuItem_Click;
-            decryptFromDBToolStripMenuItem.Click += toolStripBtnDecryptSingle_Click;
+            decryptGspFileToolStripMenuItem.Click += toolStripBtnDecryptSingle_Click;
             toolStripBtnDecryptSingle.Click += toolStripBtnDecryptSingle_Click;
             helpToolStripMenuItem.Click += helpToolStripMenuItem_Click;
             howToDoToolStripMenuItem.Click += howToDoToolStripMenuItem_Click;
             technicalSupportToolStripMenuItem.Click += technicalSupportToolStripMenuItem_Click;
-            toolStripMenuItem15.Click += toolStripMenuItem15_Click;
+            checkForUpdatesToolStripMenuItem.Click += checkForUpdatesToolStripMenuItem_Click;
             registerToolStripMenuItem.Click += registerToolStripMenuItem_Click;
-            toolStripMenuItem16.Click += toolStripMenuItem16_Click;
+            forumToolStripMenuItem.Click += forumToolStripMenuItem_Click;
             aboutToolStripMenuItem.Click += aboutToolStripMenuItem_Click;
             openToolStripMenuItem.Click += openToolStripMenuItem_Click;
             cutFileToolStripMenuItem.Click += cutFileToolStripMenuItem_Click;
@@ -192,15 +192,15 @@ namespace SecurePrivacy
             toolStripBtnPaste.Click += pasteToolStripMenuItem_Click;
             editFileNameToolStripMenuItem.Click += editFileNameToolStripMenuItem_Click;
             changeFilePasswordToolStripMenuItem.Click += changeFilePasswordToolStripMenuItem_Click;
-            openToolStripMenuItem2.Click += openToolStripMenuItem2_Click;
+            openInViewerToolStripMenuItem.Click += openInViewerToolStripMenuItem_Click;
             saveAsToolStripMenuItem.Click += saveAsToolStripMenuItem_Click;
-            toolStripButtonSaveText.Click += toolStripButton1_Click_1;
+            toolStripButtonSaveText.Click += toolStripButtonSaveText_Click;
             toolStripButtonCancel.Click += toolStripButtonCancel_Click;
             toolStripMenuItemNewFolder.Click += toolStripMenuItemNewFolder_Click;
             toolStripMenuItemDelFolder.Click += toolStripMenuItemDelFolder_Click;
             addNewFileToolStripMenuItem.Click += addNewFileToolStripMenuItem_Click;
             toolStripBtnAddFileToDB.Click += addNewFileToolStripMenuItem_Click;
-            toolStripBrnCloseDoc.Click += toolStripBrnCloseDoc_Click;
+            toolStripBtnCloseDoc.Click += toolStripBtnCloseDoc_Click;
 
             //folder tree | file list over editor/viewer
             treeViewFolders.Dock = DockStyle.Fill;

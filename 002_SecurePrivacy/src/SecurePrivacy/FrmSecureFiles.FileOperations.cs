@@ -893,7 +893,7 @@ namespace SecurePrivacy
             }
         }
 
-        private void openToolStripMenuItem1_Click(object sender, EventArgs e)
+        private void openFromTrayToolStripMenuItem_Click(object sender, EventArgs e)
         {
             this.Show();
             WindowState = System.Windows.Forms.FormWindowState.Normal;

@@ -81,7 +81,7 @@ namespace SecurePrivacy
         /// <summary>
         /// Close the open document: the text in the editor (asking to save changes) or the image
         /// </summary>
-        private void toolStripBrnCloseDoc_Click(object sender, EventArgs e)
+        private void toolStripBtnCloseDoc_Click(object sender, EventArgs e)
         {
             SaveChangesOfText();
             textBoxEdit.Text = "";
@@ -94,7 +94,7 @@ namespace SecurePrivacy
                 FullImg = null;
             }
             open_image_file_name = "";
-            toolStripBrnCloseDoc.Enabled = false;
+            toolStripBtnCloseDoc.Enabled = false;
         }
     }
 }

@@ -98,7 +98,7 @@ namespace SecurePrivacy
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void toolStripButton1_Click_1(object sender, EventArgs e)
+        private void toolStripButtonSaveText_Click(object sender, EventArgs e)
         {
             if (isTextEditMode)
             {
@@ -537,7 +537,7 @@ namespace SecurePrivacy
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void openToolStripMenuItem2_Click(object sender, EventArgs e)
+        private void openInViewerToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (open_image_file_name != "")
             {
@@ -658,7 +658,7 @@ namespace SecurePrivacy
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void toolStripMenuItem5_Click(object sender, EventArgs e)
+        private void toolStripMenuItemAddNewTxt_Click(object sender, EventArgs e)
         {
             CreateNewTextFile dlg = new CreateNewTextFile(GlobalFunctions.CurrentPassword);
             if (DialogResult.OK == dlg.ShowDialog())
@@ -808,7 +808,7 @@ namespace SecurePrivacy
             dlg.Dispose();
         }
 
-        private void toolStripMenuItem15_Click(object sender, EventArgs e)
+        private void checkForUpdatesToolStripMenuItem_Click(object sender, EventArgs e)
         {
             CheckUpdate dlg = new CheckUpdate();
             dlg.ShowDialog();
@@ -829,7 +829,7 @@ namespace SecurePrivacy
             dlg.Dispose();
         }
 
-        private void toolStripMenuItem16_Click(object sender, EventArgs e)
+        private void forumToolStripMenuItem_Click(object sender, EventArgs e)
         {
             GoForum dlg = new GoForum();
             dlg.ShowDialog();
@@ -841,7 +841,7 @@ namespace SecurePrivacy
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void toolStripMenuItem17_Click(object sender, EventArgs e)
+        private void importFolderToolStripMenuItem_Click(object sender, EventArgs e)
         {
             ChooseFolderforEncryption dlg = new ChooseFolderforEncryption(GlobalFunctions.CurrentPassword);
             if (DialogResult.OK == dlg.ShowDialog())

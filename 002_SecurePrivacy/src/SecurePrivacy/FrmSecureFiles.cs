@@ -501,11 +501,11 @@ namespace SecurePrivacy
                 exportFileAsToolStripMenuItem.Enabled = false;
                 deleteFileToolStripMenuItem.Enabled = false;
 
-                toolStripMenuItem18.Enabled = false; //操作
+                operationsToolStripMenuItem.Enabled = false; //操作
                 toolStripMenuItemAddNewTxt.Enabled = false; //新增
-                toolStripMenuItem6.Enabled = false; //DB操作
-                toolStripMenuItem17.Enabled = false; //导出
-                toolStripMenuItem7.Enabled = false; //其他功能
+                dbToolStripMenuItem.Enabled = false; //DB操作
+                importFolderToolStripMenuItem.Enabled = false; //导出
+                otherFunctionsToolStripMenuItem.Enabled = false; //其他功能
                 openToolStripMenuItem.Enabled = false;
                 exportAsToolStripMenuItem.Enabled = false;
                 deleteToolStripMenuItem.Enabled = false;
@@ -517,15 +517,15 @@ namespace SecurePrivacy
                 toolStripBtnCut.Enabled = false;
                 toolStripBtnPaste.Enabled = false;
                 toolStripBtnCopy.Enabled = false;
-                toolStripBrnCloseDoc.Enabled = false;
+                toolStripBtnCloseDoc.Enabled = false;
 
                 toolStripBtnAddFileToDB.Enabled = false;
                 toolStripBtnAddFolderToDB.Enabled = false;
 
                 toolStripButtonSaveText.Enabled = false;
                 toolStripButtonCancel.Enabled = false;
-                toolStripMenuItem13.Enabled = false;
                 decryptFromDBToolStripMenuItem.Enabled = false;
+                decryptGspFileToolStripMenuItem.Enabled = false;
                 secureDt.Clear();
             }
             else
@@ -537,10 +537,10 @@ namespace SecurePrivacy
                 exportFileAsToolStripMenuItem.Enabled = true;
                 deleteFileToolStripMenuItem.Enabled = true;
 
-                toolStripMenuItem18.Enabled = true; //操作
+                operationsToolStripMenuItem.Enabled = true; //操作
                 toolStripMenuItemAddNewTxt.Enabled = true; //新增
-                toolStripMenuItem6.Enabled = true; //DB操作
-                toolStripMenuItem17.Enabled = true; //导出
+                dbToolStripMenuItem.Enabled = true; //DB操作
+                importFolderToolStripMenuItem.Enabled = true; //导出
                 openToolStripMenuItem.Enabled = true;
                 exportAsToolStripMenuItem.Enabled = true;
                 deleteToolStripMenuItem.Enabled = true;
@@ -551,9 +551,9 @@ namespace SecurePrivacy
 
                 toolStripBtnAddFileToDB.Enabled = true;
                 toolStripBtnAddFolderToDB.Enabled = true;
-                toolStripMenuItem13.Enabled = true;
-                toolStripMenuItem7.Enabled = true; //其他功能
                 decryptFromDBToolStripMenuItem.Enabled = true;
+                otherFunctionsToolStripMenuItem.Enabled = true; //其他功能
+                decryptGspFileToolStripMenuItem.Enabled = true;
                 int cur_folder_idx = Int32.Parse(e.Node.Name);
                 displayFileInSelectedFolder(cur_folder_idx);
             }
@@ -667,7 +667,7 @@ namespace SecurePrivacy
                         editing_text_file_content_original = textBoxEdit.Text;
                         toolStripButtonSaveText.Enabled = false;
                         toolStripButtonCancel.Enabled = false;
-                        toolStripBrnCloseDoc.Enabled = true;
+                        toolStripBtnCloseDoc.Enabled = true;
 
                     }
                     else if (isImageFile(GlobalFunctions.m_StructSecureFiles[selected_file_index].extension.ToLower()))
@@ -675,7 +675,7 @@ namespace SecurePrivacy
                         open_image_file_name = GlobalFunctions.m_StructSecureFiles[selected_file_index].name;
                         displayImage(ret[0], GlobalFunctions.m_StructSecureFiles[selected_file_index].extension.ToLower());
                         latestFileName = GlobalFunctions.temp_folder + "\\" + GlobalFunctions.m_StructSecureFiles[selected_file_index].name;
-                        toolStripBrnCloseDoc.Enabled = true;
+                        toolStripBtnCloseDoc.Enabled = true;
                     }
                     else
                     {
