@@ -281,8 +281,8 @@ namespace SecurePrivacy
                         {
                             BinaryWriter bw = new BinaryWriter(encStream);
                             bw.Write(infileSize);
-                            bw.Write((int)fileExtension.Length);
-                            bw.Write((string)fileExtension);
+                            bw.Write(fileExtension.Length);
+                            bw.Write(fileExtension);
                             bw.Write(FC_TAG);
 
                             while ((bytesRead = inFileStream.Read(buffer, 0, buffer.Length)) != 0)
@@ -333,8 +333,8 @@ namespace SecurePrivacy
                         {
                             BinaryWriter bw = new BinaryWriter(encStream);
                             bw.Write(infileSize);
-                            bw.Write((int)(fileNameOnly.Length));
-                            bw.Write((string)(fileNameOnly));
+                            bw.Write(fileNameOnly.Length);
+                            bw.Write(fileNameOnly);
                             bw.Write(FC_TAG);
 
                             while ((bytesRead = inFileStream.Read(buffer, 0, buffer.Length)) != 0)
@@ -377,7 +377,7 @@ namespace SecurePrivacy
                 rijndael.Padding = PaddingMode.ISO10126;
                 rijndael.IV = iv;
                 bytesWrite = 32;
-                long orginalSize = (long)-1;
+                long orginalSize = -1;
                 HashAlgorithm hash = SHA256.Create();
                 using (CryptoStream decStream = new CryptoStream(inFileStream, rijndael.CreateDecryptor(), CryptoStreamMode.Read))
                 {
@@ -458,7 +458,7 @@ namespace SecurePrivacy
                 rijndael.Padding = PaddingMode.ISO10126;
                 rijndael.IV = iv;
                 bytesWrite = 32;
-                long orginalSize = (long)-1;
+                long orginalSize = -1;
                 HashAlgorithm hash = SHA256.Create();
                 using (CryptoStream decStream = new CryptoStream(inFileStream, rijndael.CreateDecryptor(), CryptoStreamMode.Read))
                 {

@@ -96,15 +96,14 @@ namespace SecurePrivacy
 
         private string SaveDecriptedContentToFile(string fileName, byte[] byteContent)
         {
-            string tempFolder = System.Windows.Forms.Application.StartupPath + @"\temp";
-            tempFolder = GlobalFunctions.temp_folder + "\\" + fileName;
+            string tempFileName = GlobalFunctions.temp_folder + "\\" + fileName;
 
-            if (File.Exists(tempFolder))
+            if (File.Exists(tempFileName))
             {
-                FileInfo f = new FileInfo(tempFolder);
-                if (f.Length != byteContent.Length || !CEncryptFile.CheckByteArrays(File.ReadAllBytes(tempFolder), byteContent))
+                FileInfo f = new FileInfo(tempFileName);
+                if (f.Length != byteContent.Length || !CEncryptFile.CheckByteArrays(File.ReadAllBytes(tempFileName), byteContent))
                 {
-                    FileStream fs_desUnScure = File.Open(tempFolder, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
+                    FileStream fs_desUnScure = File.Open(tempFileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
                     BinaryWriter db_bwdesUnScure = new System.IO.BinaryWriter(fs_desUnScure);
                     db_bwdesUnScure.Seek(0, System.IO.SeekOrigin.Begin);
                     db_bwdesUnScure.Write(byteContent, 0, byteContent.Length);
@@ -114,7 +113,7 @@ namespace SecurePrivacy
             }
             else
             {
-                FileStream fs_desUnScure = File.Open(tempFolder, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.None);
+                FileStream fs_desUnScure = File.Open(tempFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, System.IO.FileShare.None);
                 BinaryWriter db_bwdesUnScure = new System.IO.BinaryWriter(fs_desUnScure);
                 db_bwdesUnScure.Seek(0, System.IO.SeekOrigin.Begin);
                 db_bwdesUnScure.Write(byteContent, 0, byteContent.Length);
@@ -122,7 +121,7 @@ namespace SecurePrivacy
                 fs_desUnScure.Close();
             }
 
-            return tempFolder;
+            return tempFileName;
         }
 
         private void FrmSecureFiles_Shown(object sender, EventArgs e)

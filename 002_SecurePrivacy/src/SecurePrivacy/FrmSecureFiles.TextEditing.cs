@@ -287,7 +287,7 @@ namespace SecurePrivacy
 
                 GlobalFunctions.db_idx_fs_bw.Write(tmp_idx_content, 0, tmp_idx_content.Length);
                 GlobalFunctions.db_idx_fs_bw.Flush();
-                SecureFileStructDeletedIndexs[ActualDeletedFiles++] = (int)edited_file_index;
+                SecureFileStructDeletedIndexs[ActualDeletedFiles++] = edited_file_index;
             }
 
             DataRow dr = secureDt.Rows.Find(edited_file_index.ToString());

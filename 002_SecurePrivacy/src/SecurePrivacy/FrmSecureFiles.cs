@@ -22,10 +22,10 @@ namespace SecurePrivacy
         private void AddExistedFileIntoAFolder(string selectedFileNameWithPath)//ADD   128bytes<=size
         {
             int attach_flag = 0;
-            char temp2 = GlobalFunctions.getRandomValue(3);//encryption type 1-3
-            char temp3 = GlobalFunctions.getRandomValue(5);//hash type 1-3
+            char encrypt_type = GlobalFunctions.getRandomValue(3);//encryption type 1-3
+            char ps_hash_type = GlobalFunctions.getRandomValue(5);//hash type 1-3
             txtPassword.Text = GlobalFunctions.CurrentPassword;
-            byte[] tmpHashedPassword = GlobalFunctions.GetHashValue(txtPassword.Text, temp3);
+            byte[] tmpHashedPassword = GlobalFunctions.GetHashValue(txtPassword.Text, ps_hash_type);
             string tmpfileName = getFileNameFromPathFileName(selectedFileNameWithPath);
             string tmpExt = getFileExtension(tmpfileName);
             int filelen;
@@ -36,8 +36,8 @@ namespace SecurePrivacy
             BinaryReader souBR = new BinaryReader(souFS);
             filelen = (int)souFS.Length;//source file length
             //encrypted file content
-            byte[] IV = CEncryptFile.GenerateRandomBytes(GlobalFunctions.IV_len[temp2 - 1]);//encryption key type based//match temp2
-            byte[] Key = CEncryptFile.GenerateRandomBytes(GlobalFunctions.Key_len[temp2 - 1]);//match temp2
+            byte[] IV = CEncryptFile.GenerateRandomBytes(GlobalFunctions.IV_len[encrypt_type - 1]);//encryption key type based//match encrypt_type
+            byte[] Key = CEncryptFile.GenerateRandomBytes(GlobalFunctions.Key_len[encrypt_type - 1]);//match encrypt_type
             byte[] encryptedContents = null;
             int[] encrypted_content_block_begin_pos;
             List<byte[]> mylist = new List<byte[]>();
@@ -58,7 +58,7 @@ namespace SecurePrivacy
                     desBW.Write(src_bytes, 0, cur);
                 }
                 while (cur == src_bytes.Length);
-                attach_flag = (int)(filelen / (3072000));
+                attach_flag = filelen / 3072000;
                 encrypted_content_block_begin_pos = new int[attach_flag + 2];
                 int pos_idx = 0;
                 encrypted_content_block_begin_pos[pos_idx++] = 0;
@@ -66,7 +66,7 @@ namespace SecurePrivacy
                 desBW.Seek(0, SeekOrigin.Begin);
                 souFS.Seek(0, SeekOrigin.Begin);
                 souBR.Read(src_bytes, 0, src_bytes.Length);
-                encryptedContents = (byte[])(CEncryptFile.Encrypt((byte[])src_bytes, Key, IV, GlobalFunctions.CurrentPassword, temp2));
+                encryptedContents = CEncryptFile.Encrypt(src_bytes, Key, IV, GlobalFunctions.CurrentPassword, encrypt_type);
                 if (encryptedContents == null)
                 {
                     MessageBox.Show("Encrypted b failed. Please contact developer");
@@ -89,7 +89,7 @@ namespace SecurePrivacy
 
                     souFS.Seek(n, SeekOrigin.Begin);
                     souBR.Read(src_bytes, 0, src_bytes.Length);
-                    encryptedContents = (byte[])(CEncryptFile.Encrypt((byte[])src_bytes, Key, IV, GlobalFunctions.CurrentPassword, temp2));
+                    encryptedContents = CEncryptFile.Encrypt(src_bytes, Key, IV, GlobalFunctions.CurrentPassword, encrypt_type);
                     if (encryptedContents == null)
                     {
                         MessageBox.Show("Encrypted m failed. Please contact developer");
@@ -110,7 +110,7 @@ namespace SecurePrivacy
 
                 souFS.Seek(-1024, SeekOrigin.End);
                 souBR.Read(src_bytes, 0, src_bytes.Length);
-                encryptedContents = (byte[])(CEncryptFile.Encrypt((byte[])src_bytes, Key, IV, GlobalFunctions.CurrentPassword, temp2));
+                encryptedContents = CEncryptFile.Encrypt(src_bytes, Key, IV, GlobalFunctions.CurrentPassword, encrypt_type);
 
                 if (encryptedContents == null)
                 {
@@ -154,7 +154,7 @@ namespace SecurePrivacy
                     src_bytes = new byte[filelen];
                     souBR.Read(src_bytes, 0, filelen);
                 }
-                encryptedContents = (byte[])(CEncryptFile.Encrypt((byte[])src_bytes, Key, IV, GlobalFunctions.CurrentPassword, temp2));
+                encryptedContents = CEncryptFile.Encrypt(src_bytes, Key, IV, GlobalFunctions.CurrentPassword, encrypt_type);
 
                 if (encryptedContents == null)
                 {
@@ -212,8 +212,8 @@ namespace SecurePrivacy
             }
             tmp_file.extension = tmpExt;
             tmp_file.attach_flag = attach_flag;
-            tmp_file.encrypt_type = temp2;
-            tmp_file.ps_hash_type = temp3;
+            tmp_file.encrypt_type = encrypt_type;
+            tmp_file.ps_hash_type = ps_hash_type;
             tmp_file.attachment = attachment;
 
             //Write file struct struct content to file_nnn.fs
@@ -408,9 +408,8 @@ namespace SecurePrivacy
             ps_entered_times_one_file = 0;
             ps_entered_times_system = 0;
             byte ps_len = souBR.ReadByte();
-            Int32 ps_len_i=ps_len;
-            byte[] encrypted_ps = new byte[ps_len_i];
-            souBR.Read(encrypted_ps, 0, ps_len_i);
+            byte[] encrypted_ps = new byte[ps_len];
+            souBR.Read(encrypted_ps, 0, ps_len);
             CEncryptFile.Decrypt(encrypted_ps, GlobalFunctions.public_key, GlobalFunctions.public_IV, GlobalFunctions.public_ps, 1);
             int enc_type = encrypt_type - 1;
             byte[] IV = new byte[GlobalFunctions.IV_len[enc_type]];
@@ -418,14 +417,14 @@ namespace SecurePrivacy
             byte[] Key = new byte[GlobalFunctions.Key_len[enc_type]];
             souBR.Read(Key, 0, GlobalFunctions.Key_len[enc_type]);
             //read attachment encrypted block
-            int real_file_cont_len = len - IV.Length - Key.Length - hashedPassword.Length - 1 - ps_len_i;
+            int real_file_cont_len = len - IV.Length - Key.Length - hashedPassword.Length - 1 - ps_len;
             List<byte[]> decryptedContents = new List<byte[]>();
             byte[] encryptedContents, decryptedContent;
             if (attach_flag == 0)
             {
                 encryptedContents = new byte[real_file_cont_len];
                 souBR.Read(encryptedContents, 0, real_file_cont_len);
-                decryptedContent = CEncryptFile.Decrypt(encryptedContents, Key, IV, password, (Int32)encrypt_type);
+                decryptedContent = CEncryptFile.Decrypt(encryptedContents, Key, IV, password, encrypt_type);
                 if (decryptedContent == null)
                 {
                     throw new Exception("Decrypted w failed.");
@@ -447,7 +446,7 @@ namespace SecurePrivacy
                     content_len = encrypted_content_block_begin_pos[i + 1] - encrypted_content_block_begin_pos[i];
                     byte[] tmp_encrypted_data = new byte[content_len];
                     souBR.Read(tmp_encrypted_data, 0, content_len);
-                    decryptedContent = CEncryptFile.Decrypt(tmp_encrypted_data, Key, IV, password, (Int32)encrypt_type);
+                    decryptedContent = CEncryptFile.Decrypt(tmp_encrypted_data, Key, IV, password, encrypt_type);
                     if (decryptedContent == null)
                     {
                         throw new Exception("Decrypted m failed.");
@@ -457,7 +456,7 @@ namespace SecurePrivacy
                 content_len = real_file_cont_len - encrypted_content_block_begin_pos[encrypted_content_block_count - 1];
                 encryptedContents = new byte[content_len];
                 souBR.Read(encryptedContents, 0, content_len);
-                decryptedContent = CEncryptFile.Decrypt(encryptedContents, Key, IV, password, (Int32)encrypt_type);
+                decryptedContent = CEncryptFile.Decrypt(encryptedContents, Key, IV, password, encrypt_type);
 
                 if (decryptedContent == null)
                 {
@@ -621,7 +620,7 @@ namespace SecurePrivacy
 
             byte[] tempHashTest = GlobalFunctions.GetHashValue("8hdsld", GlobalFunctions.m_StructSecureFiles[file_index].ps_hash_type);
             byte[] hashed_ps = new byte[tempHashTest.Length];
-            GlobalFunctions.db_fs_br.Read(hashed_ps, 0, (Int32)(hashed_ps.Length));
+            GlobalFunctions.db_fs_br.Read(hashed_ps, 0, hashed_ps.Length);
             return hashed_ps;
         }
 
@@ -635,12 +634,12 @@ namespace SecurePrivacy
                     return;
                 }
                 GlobalFunctions.db_fs_bw.Seek((Int32)(GlobalFunctions.m_StructSecureFiles[selected_file_index].begin_pos), SeekOrigin.Begin);
-                List<byte[]> ret = ReadDecryptedContent((int)(GlobalFunctions.m_StructSecureFiles[selected_file_index].real_encrypted_size),
-                                                         (int)(GlobalFunctions.m_StructSecureFiles[selected_file_index].attach_flag),
+                List<byte[]> ret = ReadDecryptedContent(GlobalFunctions.m_StructSecureFiles[selected_file_index].real_encrypted_size,
+                                                         GlobalFunctions.m_StructSecureFiles[selected_file_index].attach_flag,
                                                          GlobalFunctions.db_fs_br,
                                                          txtPassword.Text,
-                                                         (char)(GlobalFunctions.m_StructSecureFiles[selected_file_index].ps_hash_type),
-                                                         (char)(GlobalFunctions.m_StructSecureFiles[selected_file_index].encrypt_type));
+                                                         GlobalFunctions.m_StructSecureFiles[selected_file_index].ps_hash_type,
+                                                         GlobalFunctions.m_StructSecureFiles[selected_file_index].encrypt_type);
                 if (GlobalFunctions.m_StructSecureFiles[selected_file_index].attach_flag == 0)//NO attachment
                 {
                     if (GlobalFunctions.m_StructSecureFiles[selected_file_index].extension.ToLower() == "txt")
@@ -735,7 +734,7 @@ namespace SecurePrivacy
                     for (pos_idx = 1; pos_idx < decryptedContents.Count - 1; pos_idx++)
                     {
                         n = (int)((pos_idx - 1 / 2.0) * 3072 * 10 * 100);
-                        desBW.Seek((int)(n), SeekOrigin.Begin);
+                        desBW.Seek(n, SeekOrigin.Begin);
                         desBW.Write(decryptedContents[pos_idx], 0, 1024);
                     }
                     desBW.Seek(-1024, SeekOrigin.End);
@@ -768,7 +767,7 @@ namespace SecurePrivacy
                 for (pos_idx = 1; pos_idx < decryptedContents.Count - 1; pos_idx++)
                 {
                     n = (int)((pos_idx - 1 / 2.0) * 3072 * 10 * 100);
-                    desBW.Seek((int)(n), SeekOrigin.Begin);
+                    desBW.Seek(n, SeekOrigin.Begin);
                     desBW.Write(decryptedContents[pos_idx], 0, 1024);
                 }
                 desBW.Seek(-1024, SeekOrigin.End);
@@ -819,7 +818,7 @@ namespace SecurePrivacy
                     for (pos_idx = 1; pos_idx < decryptedContents.Count - 1; pos_idx++)
                     {
                         n = (int)((pos_idx - 1 / 2.0) * 3072 * 10 * 100);
-                        desBW.Seek((int)(n), SeekOrigin.Begin);
+                        desBW.Seek(n, SeekOrigin.Begin);
                         desBW.Write(decryptedContents[pos_idx], 0, 1024);
                     }
                     desBW.Seek(-1024, SeekOrigin.End);
@@ -852,7 +851,7 @@ namespace SecurePrivacy
                 for (pos_idx = 1; pos_idx < decryptedContents.Count - 1; pos_idx++)
                 {
                     n = (int)((pos_idx - 1 / 2.0) * 3072 * 10 * 100);
-                    desBW.Seek((int)(n), SeekOrigin.Begin);
+                    desBW.Seek(n, SeekOrigin.Begin);
                     desBW.Write(decryptedContents[pos_idx], 0, 1024);
                 }
                 desBW.Seek(-1024, SeekOrigin.End);
