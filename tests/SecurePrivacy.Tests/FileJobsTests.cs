@@ -14,7 +14,7 @@ using Xunit;
 namespace SecurePrivacy.Tests
 {
     /// <summary>
-    /// File jobs S2-S19, run through the form's own handlers and dialogs on one DB holding a text,
+    /// The file, folder, editor and viewer commands, run through the form's own handlers and dialogs on one DB holding a text,
     /// a PNG, a file of 3,072,000 bytes or more (kept through an attachment) and a PDF
     /// </summary>
     public class FileJobsTests : IDisposable
@@ -114,7 +114,7 @@ namespace SecurePrivacy.Tests
         const string WrongPwd = "File Password incorrect!", SaveText = "Do you want to save edited text content<Yes/No>?";
 
         [Fact]
-        public void S2_NewFolderNamedInTree_DeleteOnlyWhenEmpty()
+        public void NewFolderNamedInTree_DeleteOnlyWhenEmpty()
         {
             TreeNode myFiles = Node;
             Click("toolStripMenuItemNewFolder_Click");
@@ -132,7 +132,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S3_AddFileFromMenu_LargeFileKeptThroughAttachment()
+        public void AddFileFromMenu_LargeFileKeptThroughAttachment()
         {
             File.WriteAllText(In("more.txt"), "more text");
             Assert.Single(Click("addNewFileToolStripMenuItem_Click", Pick(In("more.txt"))));
@@ -144,7 +144,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S4_ImportFolder_ReplaceOrCopyOnNameClash()
+        public void ImportFolder_ReplaceOrCopyOnNameClash()
         {
             string imp = Path.Combine(dir, "imp");
             Directory.CreateDirectory(imp);
@@ -158,7 +158,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S5_OpenTextImageLargeAndOtherFile_WrongPasswordRefused()
+        public void OpenTextImageLargeAndOtherFile_WrongPasswordRefused()
         {
             Assert.Equal(new[] { WrongPwd }, Open("note.txt", "wrong"));
             Assert.Equal("hello world", Text("note.txt"));
@@ -183,7 +183,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S6_EditText_CancelSaveAndPromptWhenLeaving()
+        public void EditText_CancelSaveAndPromptWhenLeaving()
         {
             Open("note.txt");
             frm.textBoxEdit.Text = "draft";
@@ -222,7 +222,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S7_NewTextFile()
+        public void NewTextFile()
         {
             Click("toolStripMenuItemAddNewTxt_Click", Dlg<CreateNewTextFile>(d => { d.txtFileName.Text = "todo"; d.txtPwd.Text = "todo-pw"; d.btnOK.PerformClick(); }));
             frm.textBoxEdit.Text = "buy milk";
@@ -232,7 +232,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S8_DeleteAfterPasswordConfirmed_SpaceReusedByNextAdd()
+        public void DeleteAfterPasswordConfirmed_SpaceReusedByNextAdd()
         {
             int idx = Row("doc.pdf");
             long pos = m_StructSecureFiles[idx].begin_pos;
@@ -254,7 +254,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S9_CopyCutPasteBetweenFolders()
+        public void CopyCutPasteBetweenFolders()
         {
             TreeNode myFiles = Node;
             Click("toolStripMenuItemNewFolder_Click");
@@ -303,7 +303,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S10_RenameInList()
+        public void RenameInList()
         {
             Row("doc.pdf");
             Click("editFileNameToolStripMenuItem_Click");
@@ -315,7 +315,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S11_S12_ExportFileAndFolderFilesDecrypted()
+        public void ExportFileAndFolderFilesDecrypted()
         {
             string outDir = Path.Combine(dir, "out");
             Directory.CreateDirectory(outDir);
@@ -329,7 +329,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S13_ChangeFilePassword()
+        public void ChangeFilePassword()
         {
             Row("note.txt");
             Assert.Equal(new[] { "Change file password" }, Click("changeFilePasswordToolStripMenuItem_Click", Dlg<ChgFilePs>(d => { d.txtOldPwd.Text = "secret"; d.txtNewPwd.Text = d.txtConfirmPwd.Text = "n3w"; d.btnOK.PerformClick(); })));
@@ -338,7 +338,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S14_SetDbPassword()
+        public void SetDbPassword()
         {
             Click("setDBPasswordToolStripMenuItem_Click", Dlg<SetDbPs>(d => { d.txtOldPs.Text = "secret"; d.txtNewPs.Text = d.txtConfirm.Text = "db-2"; Press("OK")(d); }));
             Assert.Equal("db-2", CurrentPassword);
@@ -347,7 +347,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S15_EncryptFileAndFolderToGsp_DecryptGsp()
+        public void EncryptFileAndFolderToGsp_DecryptGsp()
         {
             frm.txtPassword.Text = "gsp-pw";
             Click("encryptSingleFileToolStripMenuItem_Click", Pick(In("note.txt")), Press("OK"));
@@ -360,7 +360,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S16_ImageSaveAsJpeg_OpenOutside()
+        public void ImageSaveAsJpeg_OpenOutside()
         {
             Open("pic.png");
             string jpg = Path.Combine(dir, "pic.jpg");
@@ -374,7 +374,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S17_CloseDocument()
+        public void CloseDocument()
         {
             Open("pic.png");
             Click("toolStripBtnCloseDoc_Click");
@@ -387,7 +387,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S18_Lockout_3AFile_6AFolder_15ASession()
+        public void Lockout_3AFile_6AFolder_15ASession()
         {
             string tooMany = "Too many incorrect passwords entered. You don't have right to open file now.";
             TreeNode myFiles = Node;
@@ -410,7 +410,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S19_Tray_CloseHides_TrayRestores_ExitAsks()
+        public void Tray_CloseHides_TrayRestores_ExitAsks()
         {
             // (minimising needs a window manager, which Xvfb lacks)
             frm.Close();

@@ -8,13 +8,13 @@ using Xunit;
 namespace SecurePrivacy.Tests
 {
     /// <summary>
-    /// Help menu jobs S20-S23, against the licence and support service stand-in
+    /// The Help menu commands, against the licence and support service stand-in
     /// (started on LICENSE_PORT by run-tests.sh, which also sets LICENSE_TICKETS to its tickets file)
     /// </summary>
     public class HelpJobsTests
     {
         [Fact]
-        public void S20_ManualBesideProgram_AboutShowsVersion()
+        public void ManualBesideProgram_AboutShowsVersion()
         {
             string manual = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Secure Privacy User Manual.mht");
             Assert.Contains("Secure Privacy User Manual", File.ReadAllText(manual));
@@ -23,7 +23,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S21_SupportTicketReachesService()
+        public void SupportTicketReachesService()
         {
             string subject = "Cannot open a file " + Guid.NewGuid();
             using (SupportFdbk dlg = new SupportFdbk())
@@ -43,7 +43,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S22_CheckUpdateShowsNewerVersions()
+        public void CheckUpdateShowsNewerVersions()
         {
             using (CheckUpdate dlg = new CheckUpdate())
             for (int i = 0; i < 2; i++)
@@ -56,7 +56,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S23_RegisterActivateIsRefused()
+        public void RegisterActivateIsRefused()
         {
             using (RegisterActivate dlg = new RegisterActivate())
             {

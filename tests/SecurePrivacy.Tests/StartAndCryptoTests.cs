@@ -11,7 +11,7 @@ using Xunit;
 namespace SecurePrivacy.Tests
 {
     /// <summary>
-    /// S1 (create a DB with its password, open it again) and S24 (CEncryptFile and SecureStringEncryption)
+    /// Creating a DB with its password and opening it again, and the ciphers of CEncryptFile and SecureStringEncryption
     /// </summary>
     public class StartAndCryptoTests
     {
@@ -21,7 +21,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S1_NewDbReopensWithItsPasswordOnly()
+        public void NewDbReopensWithItsPasswordOnly()
         {
             string dir = Path.Combine(Path.GetTempPath(), "sp-" + Guid.NewGuid());
             string src = Path.Combine(Path.GetTempPath(), "note-" + Guid.NewGuid() + ".txt");
@@ -63,7 +63,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S24_BytesRoundTripDesTripleDesAes_WrongPasswordRefused()
+        public void BytesRoundTripDesTripleDesAes_WrongPasswordRefused()
         {
             IndexManagement.InitializeSecureFileArray();
             byte[] data = CEncryptFile.GenerateRandomBytes(3000);
@@ -86,7 +86,7 @@ namespace SecurePrivacy.Tests
         }
 
         [Fact]
-        public void S24_GspFileAndSecureStringRoundTrip()
+        public void GspFileAndSecureStringRoundTrip()
         {
             string dir = Path.Combine(Path.GetTempPath(), "gsp-" + Guid.NewGuid());
             Directory.CreateDirectory(dir);
