@@ -444,10 +444,9 @@ namespace SecurePrivacy
             //same_level_pre do not known yet, just for default
             m_StructSecureFile_temp.same_level_next = -1;//don't care
 
-            int des_folder_index_i = des_folder_index;
-            if (GlobalFunctions.m_StructSecureFiles[des_folder_index_i].first_file == -1)
+            if (GlobalFunctions.m_StructSecureFiles[des_folder_index].first_file == -1)
             {
-                m_StructSecureFile_temp.parent_folder = des_folder_index_i;
+                m_StructSecureFile_temp.parent_folder = des_folder_index;
             }
             else
             {
@@ -456,7 +455,7 @@ namespace SecurePrivacy
 
             //cauculate pre_next
             m_StructSecureFile_temp.same_level_pre = -1;
-            int sou_next_index = GlobalFunctions.m_StructSecureFiles[des_folder_index_i].first_file;
+            int sou_next_index = GlobalFunctions.m_StructSecureFiles[des_folder_index].first_file;
             if (sou_next_index != -1)//the des_folder is not empty,has  nex
             {
                 while (GlobalFunctions.m_StructSecureFiles[sou_next_index].same_level_next != -1)//is not the end
@@ -489,15 +488,15 @@ namespace SecurePrivacy
             CheckAndAddNewIndexSpaceInFile();
 
 
-            if (GlobalFunctions.m_StructSecureFiles[des_folder_index_i].first_file == -1)
+            if (GlobalFunctions.m_StructSecureFiles[des_folder_index].first_file == -1)
             {
-                m_StructSecureFile_temp = GlobalFunctions.m_StructSecureFiles[des_folder_index_i];
+                m_StructSecureFile_temp = GlobalFunctions.m_StructSecureFiles[des_folder_index];
                 m_StructSecureFile_temp.first_file = index;
-                GlobalFunctions.m_StructSecureFiles[des_folder_index_i] = m_StructSecureFile_temp;
+                GlobalFunctions.m_StructSecureFiles[des_folder_index] = m_StructSecureFile_temp;
 
                 //保存更新的index
                 by1 = GlobalFunctions.StructToByteArray(m_StructSecureFile_temp);
-                index_pos = GlobalFunctions.getDbIndexFileSeekPosition(des_folder_index_i);
+                index_pos = GlobalFunctions.getDbIndexFileSeekPosition(des_folder_index);
                 GlobalFunctions.db_idx_fs_bw.Seek(index_pos, SeekOrigin.Begin);
                 GlobalFunctions.db_idx_fs_bw.Write(by1, 0, by1.Length);
             }
@@ -602,10 +601,9 @@ namespace SecurePrivacy
 
             //copy index
             m_StructSecureFile_temp.same_level_next = -1;
-            int des_folder_index_i = des_folder_index;
-            if (GlobalFunctions.m_StructSecureFiles[des_folder_index_i].first_file == -1)
+            if (GlobalFunctions.m_StructSecureFiles[des_folder_index].first_file == -1)
             {
-                m_StructSecureFile_temp.parent_folder = des_folder_index_i;
+                m_StructSecureFile_temp.parent_folder = des_folder_index;
             }
             else
             {
@@ -614,7 +612,7 @@ namespace SecurePrivacy
 
             //cauculate pre_next
             m_StructSecureFile_temp.same_level_pre = -1;
-            int sou_next_index = GlobalFunctions.m_StructSecureFiles[des_folder_index_i].first_file;
+            int sou_next_index = GlobalFunctions.m_StructSecureFiles[des_folder_index].first_file;
             if (sou_next_index != -1)//the des_folder is not empty,has  nex
             {
                 while (GlobalFunctions.m_StructSecureFiles[sou_next_index].same_level_next != -1)//is not the end
@@ -635,15 +633,15 @@ namespace SecurePrivacy
             GlobalFunctions.db_idx_fs_bw.Seek(index_pos, System.IO.SeekOrigin.Begin);
             GlobalFunctions.db_idx_fs_bw.Write(by1, 0, by1.Length);
 
-            if (GlobalFunctions.m_StructSecureFiles[des_folder_index_i].first_file == -1)
+            if (GlobalFunctions.m_StructSecureFiles[des_folder_index].first_file == -1)
             {
-                m_StructSecureFile_temp = GlobalFunctions.m_StructSecureFiles[des_folder_index_i];
+                m_StructSecureFile_temp = GlobalFunctions.m_StructSecureFiles[des_folder_index];
                 m_StructSecureFile_temp.first_file = index;
-                GlobalFunctions.m_StructSecureFiles[des_folder_index_i] = m_StructSecureFile_temp;
+                GlobalFunctions.m_StructSecureFiles[des_folder_index] = m_StructSecureFile_temp;
 
                 //保存更新的index
                 by1 = GlobalFunctions.StructToByteArray(m_StructSecureFile_temp);
-                index_pos = GlobalFunctions.getDbIndexFileSeekPosition(des_folder_index_i);
+                index_pos = GlobalFunctions.getDbIndexFileSeekPosition(des_folder_index);
                 GlobalFunctions.db_idx_fs_bw.Seek(index_pos, SeekOrigin.Begin);
                 GlobalFunctions.db_idx_fs_bw.Write(by1, 0, by1.Length);
             }
