@@ -11,7 +11,7 @@ namespace SecurePrivacy.Tests
     /// The Help menu commands, against the licence and support service stand-in
     /// (started on LICENSE_PORT by run-tests.sh, which also sets LICENSE_TICKETS to its tickets file)
     /// </summary>
-    public class HelpJobsTests
+    public class HelpMenuTests
     {
         [Fact]
         public void ManualBesideProgram_AboutShowsVersion()

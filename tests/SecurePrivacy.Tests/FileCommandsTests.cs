@@ -17,14 +17,14 @@ namespace SecurePrivacy.Tests
     /// The file, folder, editor and viewer commands, run through the form's own handlers and dialogs on one DB holding a text,
     /// a PNG, a file of 3,072,000 bytes or more (kept through an attachment) and a PDF
     /// </summary>
-    public class FileJobsTests : IDisposable
+    public class FileCommandsTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "spf-" + Guid.NewGuid());
         readonly string src;
         readonly byte[] big = new byte[3072000 + 4321];
         readonly FrmSecureFiles frm;
 
-        public FileJobsTests()
+        public FileCommandsTests()
         {
             src = Path.Combine(dir, "src");
             Directory.CreateDirectory(src);
