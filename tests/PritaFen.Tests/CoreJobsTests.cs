@@ -7,7 +7,7 @@ using Xunit;
 namespace PritaFen.Tests
 {
     /// <summary>
-    /// Jobs P1 (lookups), P2 (raw SQL), P29 (band reserve funding) and P30 (sync configuration and log, DB2)
+    /// Lookups, raw SQL, band reserve funding and the sync configuration and log (DB2)
     /// against the SQL Server stand-in; each test stores its own rows under its own organisation
     /// </summary>
     public class CoreJobsTests
@@ -23,7 +23,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P1_LookupsReadStoredSchoolsGradesYearsAndCodes()
+        public void LookupsReadStoredSchoolsGradesYearsAndCodes()
         {
             ems_controller.ExecNonQuery("delete from tbl_schools where top_org_id = 901; delete from tbl_school_years where top_org_id = 901; delete from tbl_top_orgs where top_org_id = 901");
             ems_controller.ExecNonQuery("insert into tbl_top_orgs (top_org_id, auth_cd, org_name) values (901, 'T901', 'Test authority')");
@@ -45,7 +45,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P2_RawSqlPassesThroughAndErrorsComeBackAsSqlException()
+        public void RawSqlPassesThroughAndErrorsComeBackAsSqlException()
         {
             ems_controller.ExecNonQuery("delete from tbl_school_years where top_org_id = 902");
             ems_controller.ExecNonQuery("insert into [tbl_school_years] (top_org_id, school_year, school_year_name) values (902, 2023, '2023-2024'), (902, 2024, '2024-2025'), (902, 2025, '2025-2026')");
@@ -60,7 +60,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P29_BandReserveCountsAreSavedAndResaved()
+        public void BandReserveCountsAreSavedAndResaved()
         {
             ems_controller.ExecNonQuery("delete from tbl_band_reserve_annual_sum where auth_cd = 'T929'");
             ems_controller.ems_save_band_reserve_annual_sum(1, 4929, 2025, 12, "T929");
@@ -73,7 +73,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P30_SyncConfigIsReadAndLogEntriesAreAdded()
+        public void SyncConfigIsReadAndLogEntriesAreAdded()
         {
             dos_controller.ExecSQL("delete from dos_sync_config where top_org_id in (930, 931)", StandIns.DB2);
             dos_controller.ExecSQL("insert into dos_sync_config (top_org_id, ps_service_link, ps_odbc_con_str) values (930, 'http://127.0.0.1/ps930', 'DSN=ps930'), (931, 'http://127.0.0.1/ps931', 'DSN=ps931')", StandIns.DB2);

@@ -8,8 +8,8 @@ using Xunit;
 namespace PritaFen.Tests
 {
     /// <summary>
-    /// Jobs P15-P18 and P26: PowerSchool (through ODBC) read and synchronised into Dossier; each test stores its own
-    /// PowerSchool rows (schools 8nn1/8nn2, students nn001.., organisation nn for job Pnn) and reads back what reached Dossier
+    /// PowerSchool (through ODBC) read and synchronised into Dossier; each test stores its own PowerSchool rows
+    /// (schools 8nn1/8nn2, students nn001.. and organisation nn, nn being the test's own number) and reads back what reached Dossier
     /// </summary>
     public class PowerSchoolJobsTests
     {
@@ -43,7 +43,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P15_SpecialEducationListsComeFromPowerSchool()
+        public void SpecialEducationListsComeFromPowerSchool()
         {
             Ps("insert into schools values (8151, 'Fifteen A'), (8152, 'Fifteen B')",
                 "insert into gen (id, cat, name) values (151, 'specprog', 'Speech15'), (152, 'specprog', 'Gifted15')",
@@ -66,7 +66,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P16_SpecialEducationProgrammesReachDossierAndItsSummaries()
+        public void SpecialEducationProgrammesReachDossierAndItsSummaries()
         {
             Ps("insert into schools values (8161, 'Sixteen A'), (8162, 'Sixteen B')",
                 "insert into gen (id, cat, name) values (161, 'specprog', 'Modified16'), (162, 'specprog', 'Adapted16')",
@@ -94,7 +94,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P17_StarLevelsReachTheStudentsYear()
+        public void StarLevelsReachTheStudentsYear()
         {
             Ps("insert into studenttestscore values (17001, 1, 51, 2.5), (17001, 2, 53, 3.1), (17002, 3, 52, 4), (17002, 4, 54, 0)");
             ems_controller.ExecNonQuery("insert into ems_students (student_id, ps_student_id, top_org_id) values (917001, 17001, 17), (917002, 17002, 17)");
@@ -108,7 +108,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P18_HomeRoomCountsReachDossierAndTheReport()
+        public void HomeRoomCountsReachDossierAndTheReport()
         {
             string year = (Sy - 1990).ToString();
             Ps("insert into schools values (8181, 'Eighteen A'), (8182, 'Eighteen B')",
@@ -130,7 +130,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P26_SchoolBriefInfoReachesDossier()
+        public void SchoolBriefInfoReachesDossier()
         {
             DataTable dt = new DataTable();
             foreach (string c in "SCHOOL_NUMBER NAME ADDRESS LOW_GRADE HIGH_GRADE SORTORDER SCHOOLPHONE SCHOOLFAX PRINCIPAL numberofstudents male_numberofstudents female_numberofstudents Samson_number Erminskin_number LouisBull_number Montana_number other_numberofstudents staffnumber teachernumber".Split(' '))

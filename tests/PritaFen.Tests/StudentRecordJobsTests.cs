@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PritaFen.Tests
 {
-    // Student-record jobs (registrations, profiles, comments, interventions, levels, benchmarks, marks, class lists,
+    // Student records (registrations, profiles, comments, interventions, levels, benchmarks, marks, class lists,
     // attendance figures, scheduled reports, registration edits) through ems_controller against the Dossier stand-in
     public class StudentRecordJobsTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace PritaFen.Tests
 {
     /// <summary>
-    /// Jobs P19-P24: the syncs of enrolment, entry/exit counts, demographics, teachers and course enrolments and attendance,
+    /// The syncs of enrolment, entry/exit counts, demographics, teachers and course enrolments and attendance,
     /// run on rows stored in the PowerSchool stand-in (or on DataTables) and read back from Dossier; each test uses its own
     /// organisation, schools, students and school year
     /// </summary>
@@ -55,7 +55,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P19_MonthlyEnrolmentIsCountedAtMonthEndsAndSetBesideTheNominalRoll()
+        public void MonthlyEnrolmentIsCountedAtMonthEndsAndSetBesideTheNominalRoll()
         {
             Schools(919, 49191, 2020, "2020-08-25", "2021-06-30");
             Ps("insert into ps_enrollment_reg (studentid, schoolid, grade_level, entrydate, exitdate) values (9191001, 49191, 1, '2020-08-25', '2021-06-30'), " +
@@ -82,7 +82,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P20_EntryAndExitCountsAreSyncedPerMonthAndReported()
+        public void EntryAndExitCountsAreSyncedPerMonthAndReported()
         {
             Schools(920, 49193, 2022, "2022-08-29", "2022-08-29");
             Ps("insert into gen (cat, name, value, valuet) values ('exitcodes', 'T9X1', null, 'Moved away'), ('entrycodes', 'T9E1', 'From away', null)",
@@ -104,7 +104,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P21_DailyEnrolmentAndStudentsWithASectionAreSynced()
+        public void DailyEnrolmentAndStudentsWithASectionAreSynced()
         {
             Schools(921, 49195, 2031, "2031-11-28", "2031-12-02");
             Ps("insert into ps_enrollment_reg (studentid, schoolid, grade_level, entrydate, exitdate) values (9192101, 49195, 5, '2031-08-25', '2032-06-30'), " +
@@ -132,7 +132,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P22_DemographicsAndRegistrationsAreSyncedAndLeaversSetInactive()
+        public void DemographicsAndRegistrationsAreSyncedAndLeaversSetInactive()
         {
             Ps("insert into students (id, student_number, schoolid, grade_level, enroll_status, last_name, first_name, middle_name, home_room, dob, gender) values " +
                 "(9192201, 'P9221', 49197, 7, 0, 'Lee', 'Ann', 'B', 'R7', '2010-03-04', '1'), (9192202, 'P9222', 49198, 8, 0, 'Cho', 'Ben', null, 'R8', null, '0'), " +
@@ -156,7 +156,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P23_TeachersAndMathAndLanguageEnrolmentsAreSynced()
+        public void TeachersAndMathAndLanguageEnrolmentsAreSynced()
         {
             Schools(923, 49199, 2033, "2033-12-01", "2033-12-01");
             Ps("insert into teachers (id, first_name, middle_name, last_name, schoolid, status) values (923001, 'Ada', 'M', 'Byron', 49199, 1), " +
@@ -180,7 +180,7 @@ namespace PritaFen.Tests
         }
 
         [Fact]
-        public void P24_AttendanceIsSyncedInPhasesAndSummedPerStudent()
+        public void AttendanceIsSyncedInPhasesAndSummedPerStudent()
         {
             DateTime from = new DateTime(2034, 10, 1), to = new DateTime(2034, 11, 30);
             Ps("insert into attendance_code values (92401, 1, 0)",

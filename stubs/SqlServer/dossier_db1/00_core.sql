@@ -1,5 +1,5 @@
 -- Stand-in for the Dossier SQL Server database DB1 (PostgreSQL, reached through the SQL Server stand-in):
--- the tables that several jobs share (organisations, schools, grades, school years, students, registrations),
+-- the tables that the other files share (organisations, schools, grades, school years, students, registrations),
 -- the code lists, band reserve counts, and the procedures for lookups and band reserve funding.
 -- school_id in registrations and syncs is the PowerSchool school number (tbl_schools.ps_school_id);
 -- grade_id is the PowerSchool grade level (0 = kindergarten).
