@@ -12,9 +12,9 @@ namespace PritaFen.Tests
     /// run on rows stored in the PowerSchool stand-in (or on DataTables) and read back from Dossier; each test uses its own
     /// organisation, schools, students and school year
     /// </summary>
-    public class SyncJobsTests
+    public class SyncTests
     {
-        public SyncJobsTests()
+        public SyncTests()
         {
             StandIns.Use();
         }

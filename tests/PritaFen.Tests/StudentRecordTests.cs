@@ -7,13 +7,13 @@ namespace PritaFen.Tests
 {
     // Student records (registrations, profiles, comments, interventions, levels, benchmarks, marks, class lists,
     // attendance figures, scheduled reports, registration edits) through ems_controller against the Dossier stand-in
-    public class StudentRecordJobsTests
+    public class StudentRecordTests
     {
         const string Org = "86";
         static readonly int Year = DateTime.Today.AddMonths(-7).Year;
         static int lastPsId = 860000;
 
-        public StudentRecordJobsTests()
+        public StudentRecordTests()
         {
             StandIns.Use();
             ems_controller.ExecNonQuery("insert into tbl_top_orgs values (86, 'AUTH86', 'Test org') on conflict do nothing");

@@ -11,12 +11,12 @@ namespace PritaFen.Tests
     /// PowerSchool (through ODBC) read and synchronised into Dossier; each test stores its own PowerSchool rows
     /// (schools 8nn1/8nn2, students nn001.. and organisation nn, nn being the test's own number) and reads back what reached Dossier
     /// </summary>
-    public class PowerSchoolJobsTests
+    public class PowerSchoolTests
     {
         static readonly string PS = StandIns.PowerSchool;
         static readonly int Sy = DateTime.Today.Month < 8 ? DateTime.Today.Year - 1 : DateTime.Today.Year;
 
-        public PowerSchoolJobsTests()
+        public PowerSchoolTests()
         {
             StandIns.Use();
         }

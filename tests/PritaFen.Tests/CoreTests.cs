@@ -10,9 +10,9 @@ namespace PritaFen.Tests
     /// Lookups, raw SQL, band reserve funding and the sync configuration and log (DB2)
     /// against the SQL Server stand-in; each test stores its own rows under its own organisation
     /// </summary>
-    public class CoreJobsTests
+    public class CoreTests
     {
-        public CoreJobsTests()
+        public CoreTests()
         {
             StandIns.Use();
         }
