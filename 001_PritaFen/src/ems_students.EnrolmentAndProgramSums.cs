@@ -378,7 +378,7 @@ namespace PritaFen
                 Con.Open();
                 Com.ExecuteNonQuery();
 
-                if (grade_id < MAXSPECPROGNUM)
+                if (grade_id < 12)
                 {
                     /*
                      * Because Korea Republic is sharing same building with Main, we need to save numbers with separated school_id, since

@@ -374,7 +374,7 @@ from virtualtablesdata vt
         internal static void SynchronizeStudentExitEntrySum(string PSConStr, string top_org_id, int school_year)
         {
             const int DECCOL = 5;
-            int[] arrMonthID = new int[]{9,10,11,MAXSPECPROGNUM,1,2,3,4,5,6};
+            int[] arrMonthID = new int[]{9,10,11,12,1,2,3,4,5,6};
             string[] arrMonthDay = new string[]{"30-Sep-","31-Oct-","30-Nov-","31-Dec-","31-Jan-","28-Feb-","31-Mar-","30-Apr-","31-May-"};
             int maxMonthCol = 9;
             int currentMonthID = DateTime.Today.Month;
