@@ -373,7 +373,7 @@ from virtualtablesdata vt
 
         internal static void SynchronizeStudentExitEntrySum(string PSConStr, string top_org_id, int school_year)
         {
-            const int DECCOL = 5;
+            const int FEBCOL = 5;
             int[] arrMonthID = new int[]{9,10,11,12,1,2,3,4,5,6};
             string[] arrMonthDay = new string[]{"30-Sep-","31-Oct-","30-Nov-","31-Dec-","31-Jan-","28-Feb-","31-Mar-","30-Apr-","31-May-"};
             int maxMonthCol = 9;
@@ -390,7 +390,7 @@ from virtualtablesdata vt
             for (i = 0; i < arrMonthDay.Length && i < maxMonthCol; i++)
             {
                 if (i < 4) arrMonthDay[i] = arrMonthDay[i] + school_year.ToString();
-                else if (i == DECCOL)
+                else if (i == FEBCOL)
                 {
                     int feb_days=DateTime.DaysInMonth(school_year+1, 2);
                     arrMonthDay[i] = feb_days.ToString()+"-Feb-"+(school_year + 1).ToString();
