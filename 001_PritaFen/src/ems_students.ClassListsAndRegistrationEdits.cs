@@ -297,7 +297,7 @@ namespace PritaFen
             System.Text.StringBuilder sbErrors = new System.Text.StringBuilder("");
 
             string fname, lname, mname, home_room, student_number;
-            int stu_id, school_id, grade_week_count;
+            int stu_id, school_id, grade_level;
             string DOB;
             bool gender;
             string treaty_status = "A";//power school's treaty_status has only yes and no values.
@@ -325,9 +325,9 @@ namespace PritaFen
                 {
                     school_id = int.Parse(dr["Schoolid"].ToString());//power school's school id
                     stu_id = int.Parse(dr["ID"].ToString());//power school's student id
-                    grade_week_count = int.Parse(dr["grade_level"].ToString());
+                    grade_level = int.Parse(dr["grade_level"].ToString());
                     stu_id = Save_ems_student_profile_info_new(myCon, fname, lname, mname, stu_id, DOB, gender, student_number, top_org_id);
-                    Save_ems_student_reg_info(myCon, stu_id,int.Parse(school_year),school_id, grade_week_count ,home_room, treaty_status, top_org_id);
+                    Save_ems_student_reg_info(myCon, stu_id,int.Parse(school_year),school_id, grade_level ,home_room, treaty_status, top_org_id);
                 }
                 catch (Exception ex)
                 {
