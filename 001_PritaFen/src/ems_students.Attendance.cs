@@ -286,11 +286,11 @@ namespace PritaFen
 
              string today = "01-Dec-"+ school_year;
 
-            String strtoday;
-            strtoday = "select  ps_enrollment_reg.schoolid,  grade_level,   calendar_day.date_value,  count(distinct ps_enrollment_reg.studentid) cnt             from  terms,  calendar_day,    ps_enrollment_reg      where terms.yearid=(select yearid from terms where isyearrec=1 and schoolid=  ps_enrollment_reg.schoolid    and ? >=firstday and ?<lastday)    and terms.isyearrec=1 and     calendar_day.schoolid=terms.schoolid and ps_enrollment_reg.schoolid=terms.schoolid      and ps_enrollment_reg.entrydate<=calendar_day.date_value and     ps_enrollment_reg.exitdate>calendar_day.date_value and      calendar_day.date_value>=terms.firstday and calendar_day.date_value<=terms.lastday      group by ps_enrollment_reg.schoolid,  grade_level, calendar_day.date_value  order by ps_enrollment_reg.schoolid,  grade_level, calendar_day.date_value";
+            String strPSQry;
+            strPSQry = "select  ps_enrollment_reg.schoolid,  grade_level,   calendar_day.date_value,  count(distinct ps_enrollment_reg.studentid) cnt             from  terms,  calendar_day,    ps_enrollment_reg      where terms.yearid=(select yearid from terms where isyearrec=1 and schoolid=  ps_enrollment_reg.schoolid    and ? >=firstday and ?<lastday)    and terms.isyearrec=1 and     calendar_day.schoolid=terms.schoolid and ps_enrollment_reg.schoolid=terms.schoolid      and ps_enrollment_reg.entrydate<=calendar_day.date_value and     ps_enrollment_reg.exitdate>calendar_day.date_value and      calendar_day.date_value>=terms.firstday and calendar_day.date_value<=terms.lastday      group by ps_enrollment_reg.schoolid,  grade_level, calendar_day.date_value  order by ps_enrollment_reg.schoolid,  grade_level, calendar_day.date_value";
            using(OdbcConnection con=new OdbcConnection(PSOdbcConStr))
            {
-               OdbcCommand cmd = new OdbcCommand(strtoday, con);
+               OdbcCommand cmd = new OdbcCommand(strPSQry, con);
                 cmd.Parameters.Add("@today1", OdbcType.VarChar, 20).Value = today;
                 cmd.Parameters.Add("@today2", OdbcType.VarChar, 20).Value = today;
                 cmd.CommandTimeout = 200000;
@@ -337,7 +337,7 @@ namespace PritaFen
 
             string today = "01-Dec-" + school_year;
 
-            string strtoday = @"select  ps_enrollment_reg.schoolid,  grade_level,   
+            string strPSQry = @"select  ps_enrollment_reg.schoolid,  grade_level,   
               calendar_day.date_value,   
               count(distinct ps_enrollment_reg.studentid ) cnt           
              from  terms,  calendar_day,    ps_enrollment_reg  
@@ -357,7 +357,7 @@ namespace PritaFen
 
             using (OdbcConnection con = new OdbcConnection(PSOdbcConStr))
             {
-                OdbcCommand cmd = new OdbcCommand(strtoday, con);
+                OdbcCommand cmd = new OdbcCommand(strPSQry, con);
                 cmd.Parameters.Add("@today1", OdbcType.VarChar, 20).Value = today;
                 cmd.Parameters.Add("@today2", OdbcType.VarChar, 20).Value = today;
                 cmd.CommandTimeout = 200000;
