@@ -93,7 +93,7 @@ namespace PritaFen
             bool isFirstTime = true;
             MonthlyEnrollmentTotal[] monthlyTotalArr = null;
 
-            string getTotalEnrollmentSql =
+            string getGradeLevelsSql =
                 "select   distinct "
                 + "grade_level "
                 + "  from   terms, "
@@ -118,7 +118,7 @@ namespace PritaFen
             for (int i = 0; i < school_id_arr.Length; i++)
             {
                 isFirstTime = true;
-                string sql = getTotalEnrollmentSql.Replace("@schoolid", school_id_arr[i]);
+                string sql = getGradeLevelsSql.Replace("@schoolid", school_id_arr[i]);
                 sql = sql.Replace("@curDateStr", stringtoday);
                 OdbcCommand gradeCom = new OdbcCommand(sql, odbcCon);
                 odbcCon.Open();
