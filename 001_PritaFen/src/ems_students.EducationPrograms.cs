@@ -670,15 +670,15 @@ namespace PritaFen
                 for (int j = 0; j <= MonthToUpdate; j++)
                 {
                     string []s=ds[j].Split('-');
-                    int _x=int.Parse(s[0]); //month day
+                    int monthDay=int.Parse(s[0]); //month day
                     bool cntRecords=true;
                     OdbcCommand myCommand4;
                     OdbcDataAdapter da4;
                     DataSet myDataSet4;
                     do
                     {
-                        string monendDat1 = _x.ToString() + "-" + s[1] + "-" + s[2];
-                        string monendDat2 = _x.ToString() + "-" + s[1] + "-" + s[2];
+                        string monendDat1 = monthDay.ToString() + "-" + s[1] + "-" + s[2];
+                        string monendDat2 = monthDay.ToString() + "-" + s[1] + "-" + s[2];
 
                         string PSSQL_tot_tmp = PSSQL_tot.Replace("@schoolid", schools[i]);
                         PSSQL_tot_tmp = PSSQL_tot_tmp.Replace("@curdate", curdateStr);
@@ -690,14 +690,14 @@ namespace PritaFen
                         da4 = new OdbcDataAdapter(myCommand4);
                         myDataSet4 = new DataSet();
                         da4.Fill(myDataSet4);
-                        _x=_x - 1;
+                        monthDay=monthDay - 1;
                         if (myDataSet4.Tables[0].Rows.Count == 0)
                         {
                             da4.Dispose();
                             myConnection.Close();
                             myCommand4.Dispose();
                         }
-                        cntRecords = (myDataSet4.Tables[0].Rows.Count == 0 && _x > 0);
+                        cntRecords = (myDataSet4.Tables[0].Rows.Count == 0 && monthDay > 0);
 
                     } while (cntRecords);
 
