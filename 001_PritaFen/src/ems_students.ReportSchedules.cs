@@ -143,8 +143,8 @@ namespace PritaFen
                     benchmarkDate = DateTime.Today;
                 else
                 {
-                    string[] splitSoFar = b_date.Split('-');
-                    benchmarkDate = new DateTime(int.Parse(splitSoFar[0]), int.Parse(splitSoFar[1]), int.Parse(splitSoFar[2]));
+                    string[] sDate = b_date.Split('-');
+                    benchmarkDate = new DateTime(int.Parse(sDate[0]), int.Parse(sDate[1]), int.Parse(sDate[2]));
                 }
                 cmd.Parameters.Add("@b_date", SqlDbType.DateTime).Value = benchmarkDate;
                 cmd.Parameters.Add("@Kg_LA_Benchmark", SqlDbType.VarChar, 20).Value = Kg_LA_Benchmark;
@@ -168,8 +168,8 @@ namespace PritaFen
                     benchmarkDate = DateTime.Today;
                 else
                 {
-                    string[] splitSoFar = b_date.Split('-');
-                    benchmarkDate = new DateTime(int.Parse(splitSoFar[0]), int.Parse(splitSoFar[1]), int.Parse(splitSoFar[2]));
+                    string[] sDate = b_date.Split('-');
+                    benchmarkDate = new DateTime(int.Parse(sDate[0]), int.Parse(sDate[1]), int.Parse(sDate[2]));
                 }
                 cmd.Parameters.Add("@b_date", SqlDbType.DateTime).Value = benchmarkDate;
                
@@ -387,10 +387,10 @@ namespace PritaFen
             if (DOB.Trim().Length == 0) pCmd.Parameters.Add("@DOB", SqlDbType.DateTime).Value = System.Data.SqlTypes.SqlDateTime.Null;
             else
             {
-                string[] splitSoFar = DOB.Split('-');
-                DateTime dobDate = new DateTime(Int32.Parse(splitSoFar[0].Substring(0, 4)), 
-                                            Int32.Parse(splitSoFar[1]), 
-                                                Int32.Parse(splitSoFar[2].Substring(0, 2)));
+                string[] sDate = DOB.Split('-');
+                DateTime dobDate = new DateTime(Int32.Parse(sDate[0].Substring(0, 4)), 
+                                            Int32.Parse(sDate[1]), 
+                                                Int32.Parse(sDate[2].Substring(0, 2)));
 
                 pCmd.Parameters.Add("@DOB", SqlDbType.DateTime).Value = dobDate;
             }
