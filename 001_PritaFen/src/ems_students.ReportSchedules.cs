@@ -467,10 +467,10 @@ namespace PritaFen
                 SqlDataAdapter adap = new SqlDataAdapter("exec ems_get_report_schedules_for_today @todayStr", cnn);
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
 
@@ -482,10 +482,10 @@ namespace PritaFen
                 adap.SelectCommand.Parameters.Add("@weekday", SqlDbType.Char, 1).Value = weekday;
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
         
@@ -526,10 +526,10 @@ namespace PritaFen
                 SqlDataAdapter adap = new SqlDataAdapter("exec ems_get_report_schedules_for_month_begin @todayStr", cnn);
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
         internal static DataTable ems_get_report_schedules_for_month_end(string todayStr, string conString)
@@ -539,10 +539,10 @@ namespace PritaFen
                 SqlDataAdapter adap = new SqlDataAdapter("exec ems_get_report_schedules_for_month_end @todayStr", cnn);
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
 
