@@ -630,7 +630,7 @@ namespace PritaFen
 
 
 
-            bool b1t = true;
+            bool isFirstTime = true;
             MonthlyEnrollmentTotal[] Ens_Grade_Totals = null;
 
             //for one year only
@@ -638,7 +638,7 @@ namespace PritaFen
 
             for (int i = 0; i < schools.Length; i++)
             {
-                b1t = true;
+                isFirstTime = true;
 
                 string pSSQL_gradeLevel_tmp = PSSQL_gradeLevel.Replace("@schoolid", schools[i]);
                 pSSQL_gradeLevel_tmp = pSSQL_gradeLevel_tmp.Replace("@curDateStr", curdateStr);
@@ -649,7 +649,7 @@ namespace PritaFen
                 DataSet myDataSet4_GradeUniq = new DataSet();
                 da_Gr_Uniq.Fill(myDataSet4_GradeUniq);
 
-                if (b1t)
+                if (isFirstTime)
                 {
                     Ens_Grade_Totals = new MonthlyEnrollmentTotal[myDataSet4_GradeUniq.Tables[0].Rows.Count];
                     for (int i1 = 0; Ens_Grade_Totals != null && i1 < Ens_Grade_Totals.Length; i1++)
@@ -659,7 +659,7 @@ namespace PritaFen
                         for (int j = 0; j < 10; j++)
                             Ens_Grade_Totals[i1].total[j] = 0;
                     }
-                    b1t = false;
+                    isFirstTime = false;
                 }
                 myConnection.Close();
                 da_Gr_Uniq.Dispose();
