@@ -630,7 +630,7 @@ namespace PritaFen
 
 
 
-            bool b1t = true;
+            bool isFirstTime = true;
             MonthlyEnrollmentTotal[] Ens_Grade_Totals = null;
 
             //for one year only
@@ -638,7 +638,7 @@ namespace PritaFen
 
             for (int i = 0; i < schools.Length; i++)
             {
-                b1t = true;
+                isFirstTime = true;
 
                 string pSSQL_gradeLevel_tmp = PSSQL_gradeLevel.Replace("@schoolid", schools[i]);
                 pSSQL_gradeLevel_tmp = pSSQL_gradeLevel_tmp.Replace("@curDateStr", curdateStr);
@@ -649,7 +649,7 @@ namespace PritaFen
                 DataSet myDataSet4_GradeUniq = new DataSet();
                 da_Gr_Uniq.Fill(myDataSet4_GradeUniq);
 
-                if (b1t)
+                if (isFirstTime)
                 {
                     Ens_Grade_Totals = new MonthlyEnrollmentTotal[myDataSet4_GradeUniq.Tables[0].Rows.Count];
                     for (int i1 = 0; Ens_Grade_Totals != null && i1 < Ens_Grade_Totals.Length; i1++)
@@ -659,7 +659,7 @@ namespace PritaFen
                         for (int j = 0; j < 10; j++)
                             Ens_Grade_Totals[i1].total[j] = 0;
                     }
-                    b1t = false;
+                    isFirstTime = false;
                 }
                 myConnection.Close();
                 da_Gr_Uniq.Dispose();
@@ -670,15 +670,15 @@ namespace PritaFen
                 for (int j = 0; j <= MonthToUpdate; j++)
                 {
                     string []s=ds[j].Split('-');
-                    int _x=int.Parse(s[0]); //month day
+                    int monthDay=int.Parse(s[0]); //month day
                     bool cntRecords=true;
                     OdbcCommand myCommand4;
                     OdbcDataAdapter da4;
                     DataSet myDataSet4;
                     do
                     {
-                        string monendDat1 = _x.ToString() + "-" + s[1] + "-" + s[2];
-                        string monendDat2 = _x.ToString() + "-" + s[1] + "-" + s[2];
+                        string monendDat1 = monthDay.ToString() + "-" + s[1] + "-" + s[2];
+                        string monendDat2 = monthDay.ToString() + "-" + s[1] + "-" + s[2];
 
                         string PSSQL_tot_tmp = PSSQL_tot.Replace("@schoolid", schools[i]);
                         PSSQL_tot_tmp = PSSQL_tot_tmp.Replace("@curdate", curdateStr);
@@ -690,14 +690,14 @@ namespace PritaFen
                         da4 = new OdbcDataAdapter(myCommand4);
                         myDataSet4 = new DataSet();
                         da4.Fill(myDataSet4);
-                        _x=_x - 1;
+                        monthDay=monthDay - 1;
                         if (myDataSet4.Tables[0].Rows.Count == 0)
                         {
                             da4.Dispose();
                             myConnection.Close();
                             myCommand4.Dispose();
                         }
-                        cntRecords = (myDataSet4.Tables[0].Rows.Count == 0 && _x > 0);
+                        cntRecords = (myDataSet4.Tables[0].Rows.Count == 0 && monthDay > 0);
 
                     } while (cntRecords);
 

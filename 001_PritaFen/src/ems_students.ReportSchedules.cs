@@ -143,8 +143,8 @@ namespace PritaFen
                     benchmarkDate = DateTime.Today;
                 else
                 {
-                    string[] splitSoFar = b_date.Split('-');
-                    benchmarkDate = new DateTime(int.Parse(splitSoFar[0]), int.Parse(splitSoFar[1]), int.Parse(splitSoFar[2]));
+                    string[] sDate = b_date.Split('-');
+                    benchmarkDate = new DateTime(int.Parse(sDate[0]), int.Parse(sDate[1]), int.Parse(sDate[2]));
                 }
                 cmd.Parameters.Add("@b_date", SqlDbType.DateTime).Value = benchmarkDate;
                 cmd.Parameters.Add("@Kg_LA_Benchmark", SqlDbType.VarChar, 20).Value = Kg_LA_Benchmark;
@@ -168,8 +168,8 @@ namespace PritaFen
                     benchmarkDate = DateTime.Today;
                 else
                 {
-                    string[] splitSoFar = b_date.Split('-');
-                    benchmarkDate = new DateTime(int.Parse(splitSoFar[0]), int.Parse(splitSoFar[1]), int.Parse(splitSoFar[2]));
+                    string[] sDate = b_date.Split('-');
+                    benchmarkDate = new DateTime(int.Parse(sDate[0]), int.Parse(sDate[1]), int.Parse(sDate[2]));
                 }
                 cmd.Parameters.Add("@b_date", SqlDbType.DateTime).Value = benchmarkDate;
                
@@ -387,10 +387,10 @@ namespace PritaFen
             if (DOB.Trim().Length == 0) pCmd.Parameters.Add("@DOB", SqlDbType.DateTime).Value = System.Data.SqlTypes.SqlDateTime.Null;
             else
             {
-                string[] splitSoFar = DOB.Split('-');
-                DateTime dobDate = new DateTime(Int32.Parse(splitSoFar[0].Substring(0, 4)), 
-                                            Int32.Parse(splitSoFar[1]), 
-                                                Int32.Parse(splitSoFar[2].Substring(0, 2)));
+                string[] sDate = DOB.Split('-');
+                DateTime dobDate = new DateTime(Int32.Parse(sDate[0].Substring(0, 4)), 
+                                            Int32.Parse(sDate[1]), 
+                                                Int32.Parse(sDate[2].Substring(0, 2)));
 
                 pCmd.Parameters.Add("@DOB", SqlDbType.DateTime).Value = dobDate;
             }
@@ -467,10 +467,10 @@ namespace PritaFen
                 SqlDataAdapter adap = new SqlDataAdapter("exec ems_get_report_schedules_for_today @todayStr", cnn);
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
 
@@ -482,10 +482,10 @@ namespace PritaFen
                 adap.SelectCommand.Parameters.Add("@weekday", SqlDbType.Char, 1).Value = weekday;
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
         
@@ -526,10 +526,10 @@ namespace PritaFen
                 SqlDataAdapter adap = new SqlDataAdapter("exec ems_get_report_schedules_for_month_begin @todayStr", cnn);
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
         internal static DataTable ems_get_report_schedules_for_month_end(string todayStr, string conString)
@@ -539,10 +539,10 @@ namespace PritaFen
                 SqlDataAdapter adap = new SqlDataAdapter("exec ems_get_report_schedules_for_month_end @todayStr", cnn);
                 adap.SelectCommand.Parameters.Add("@todayStr", SqlDbType.Char, 10).Value = todayStr;
                 cnn.Open();
-                DataSet stuBenDataSet = new DataSet();
-                adap.Fill(stuBenDataSet);
+                DataSet ds = new DataSet();
+                adap.Fill(ds);
                 cnn.Close();
-                return stuBenDataSet.Tables[0];
+                return ds.Tables[0];
             }
         }
 
